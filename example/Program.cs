@@ -1,0 +1,9 @@
+namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Example
+{
+	internal static class Program
+	{
+		private static void Main()
+		{
+		}
+	}
+}

@@ -1,0 +1,1 @@
+namespace Zenlelio.WELVIREL.PiWeb { internal static class StubsAssembly { } }
