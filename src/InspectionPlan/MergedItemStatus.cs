@@ -20,7 +20,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
         /// <summary>
         /// The item already existed, and was not changed by the merge action.
         /// </summary>
-        UnchangedItem = 3
+        UnchangedItem = 3,
+        /// <summary>
+        /// The item itself or one of its descendants was changed or created by the merge action.
+        /// </summary>
+        NodeOrChildHasChange = 4
     }
 
     /// <summary>

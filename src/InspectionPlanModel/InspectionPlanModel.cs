@@ -9,8 +9,6 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Threading.Tasks;
-using Common;
-using Common.LogAdapter;
 using DataService.Converters;
 using DataService.Rest;
 using log4net;
@@ -473,7 +471,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 										_ServiceInformation.Edition);
 					}
 
-					_RawDataModel = new RawDataModel(DatabaseService.RawDataServiceRest);
+					_RawDataModel = new RawDataModel(new RawDataService.Rest.InternalRawDataServiceRestClient(DatabaseService.RawDataServiceRest));
 					Notifier.SetProgress();
 				}
 			} catch (Exception ex) {
@@ -519,7 +517,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 				                                                               loginRequestHandler ?? LoginRequestHandlerFactory.CreateWithoutContext());
 
 				_ServiceInformation = DatabaseService.DataServiceRest.GetServiceInformation().GetAwaiter().GetResult();
-				_RawDataModel = new RawDataModel(DatabaseService.RawDataServiceRest);
+				_RawDataModel = new RawDataModel(new RawDataService.Rest.InternalRawDataServiceRestClient(DatabaseService.RawDataServiceRest));
 				_IsConnected = true;
 			}
 
@@ -961,7 +959,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 			if (parent == null) return 0;
 			var removeCount = 0;
 
-			foreach (var child in parent.GetChildren(false).Where(filter).ToArray()) {
+			foreach (var child in parent.GetChildren(false).Where<InspectionPlanModelItem>(filter).ToArray()) {
 				if (!existing.Contains(child.Path)) {
 					var parentItem = (InspectionPlanModelItem)child.Parent;
 					parentItem.RemoveChild(child.Path.TypedName);
@@ -1328,7 +1326,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 		}
 
 		[Serializable]
-		class InspectionPlanSerializationCatalogEntry : ISerializable {
+		class InspectionPlanSerializationCatalogEntry : System.Runtime.Serialization.ISerializable {
 			public InspectionPlanSerializationCatalogEntry(CatalogEntry entry) {
 				Key = entry.Key;
 				Attributes = entry.Attributes.Select(a => new InspectionPlanSerializationAttribute(a)).ToArray();
@@ -1370,7 +1368,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 		}
 
 		[Serializable]
-		class InspectionPlanSerializationAttribute : ISerializable {
+		class InspectionPlanSerializationAttribute : System.Runtime.Serialization.ISerializable {
 			public InspectionPlanSerializationAttribute(Attribute att) {
 				Key = att.Key;
 				Value = att.Value;

@@ -2,7 +2,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 {
 	using System;
 	using Api.DataService.Rest;
-	using DataService.Tools;
 	using Attribute = Api.DataService.Rest.Attribute;
 	using AttributeType = Api.DataService.Rest.AttributeType;
 

@@ -10,9 +10,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 	using Api.DataService.Rest;
 	using Common.Collections;
 	using Connection.Models;
-	using Data;
 	using DataService.Rest;
-	using DataService.Tools;
 	using RawData;
 
 	public abstract class AbstractFilteringInspectionPlanModel : DecoratedInspectionPlanModel
@@ -58,7 +56,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			set { BaseModel.Comparer = value; }
 		}
 
-		public override Configuration Configuration { get { return BaseModel.Configuration; } }
+		public override Api.DataService.Rest.Configuration Configuration { get { return BaseModel.Configuration; } }
 		public override CatalogCollection Catalogs { get { return BaseModel.Catalogs; } }
 		public override ServiceInformation ServiceInformation { get { return BaseModel.ServiceInformation; } }
 		public override InterfaceVersionRange InterfaceVersionRange { get { return BaseModel.InterfaceVersionRange; } }

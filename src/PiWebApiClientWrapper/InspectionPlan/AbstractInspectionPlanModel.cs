@@ -9,7 +9,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 	using Api.DataService.Rest;
 	using Common.ProgressNotification;
 	using Connection.Models;
-	using Data;
 	using RawData;
 
 	public abstract class AbstractInspectionPlanModel : IAbstractInspectionPlanModel, IDisposable
@@ -38,7 +37,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		public abstract IInspectionPlanEntity this[Guid uuid, DateTime date] { get; }
 		public abstract DatabaseConnection Connection { get; }
 		public abstract bool IsConnected { get; }
-		public abstract Configuration Configuration { get; }
+		public abstract Api.DataService.Rest.Configuration Configuration { get; }
 		public abstract CatalogCollection Catalogs { get; }
 		public abstract ServiceInformation ServiceInformation { get; }
 		public abstract InterfaceVersionRange InterfaceVersionRange { get; }

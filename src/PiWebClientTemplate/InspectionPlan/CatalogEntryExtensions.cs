@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Text;
-using Common;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
 

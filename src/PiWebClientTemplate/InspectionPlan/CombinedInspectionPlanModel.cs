@@ -64,7 +64,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		public override Api.Common.Data.InterfaceVersionRange InterfaceVersionRange => BaseModel.InterfaceVersionRange;
 
-		public override Configuration Configuration => BaseModel.Configuration;
+		public override Api.DataService.Rest.Configuration Configuration => BaseModel.Configuration;
 
 		public override CatalogCollection Catalogs => BaseModel.Catalogs;
 

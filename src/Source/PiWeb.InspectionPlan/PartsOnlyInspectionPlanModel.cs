@@ -39,7 +39,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		private CatalogCollection _Catalogs;
 
-		private Configuration _Configuration;
+		private Api.DataService.Rest.Configuration _Configuration;
 
 		public PartsOnlyInspectionPlanModel(IQualityDatabaseFactory factory, bool fetchAttributes) : base(factory)
 		{
@@ -63,7 +63,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		public override DatabaseConnection Connection => _Connection;
 
-		public override Configuration Configuration => _Configuration;
+		public override Api.DataService.Rest.Configuration Configuration => _Configuration;
 
 		public override CatalogCollection Catalogs => _Catalogs;
 
@@ -166,7 +166,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 							stopwatch.ElapsedMilliseconds);
 					}
 
-					_RawDataModel = new RawDataModel(_DatabaseService.RawDataServiceRest);
+					_RawDataModel = new RawDataModel(new RawDataService.Rest.InternalRawDataServiceRestClient(_DatabaseService.RawDataServiceRest));
 					Notifier.SetProgress();
 
 					_IsConnected = true;

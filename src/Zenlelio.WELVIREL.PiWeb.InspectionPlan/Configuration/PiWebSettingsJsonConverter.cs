@@ -5,6 +5,7 @@ using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework;
 using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.UpgradeHandler;
 using Zenlelio.WELVIREL.PiWeb.Metrology.Configuration;
 using Zenlelio.WELVIREL.PiWeb.Statistics;
+using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Models;
 
 namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration
 {

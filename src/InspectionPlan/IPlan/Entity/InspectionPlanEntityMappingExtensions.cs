@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Data;
 using Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.Simple.Entity;
 
 namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 {
@@ -24,7 +23,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
          return item;
       }
 
-      public static SimpleInspectionPlanEntity ToSimpleInspectionPlanEntity(this InspectionPlanBase item, Configuration config, CatalogCollection catalogs, IInspectionPlanEntity parent = null)
+      public static SimpleInspectionPlanEntity ToSimpleInspectionPlanEntity(this InspectionPlanBase item, Api.DataService.Rest.Configuration config, CatalogCollection catalogs, IInspectionPlanEntity parent = null)
       {
          var type = item is InspectionPlanPart ? InspectionPlanEntity.Part : InspectionPlanEntity.Characteristic;
          var attributes = item is InspectionPlanPart ? config.PartAttributes : config.CharacteristicAttributes;

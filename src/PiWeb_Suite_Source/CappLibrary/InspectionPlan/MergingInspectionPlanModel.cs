@@ -144,7 +144,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			set => BaseModel.Comparer = value;
 		}
 
-		public override Configuration Configuration => BaseModel.Configuration;
+		public override Api.DataService.Rest.Configuration Configuration => BaseModel.Configuration;
 
 		public override CatalogCollection Catalogs => BaseModel.Catalogs;
 
@@ -163,7 +163,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		{
 		}
 
-		public void Initialize( DatabaseConnection connection, Configuration configuration, CatalogCollection catalogs, IEnumerable<InspectionPlanBase> inspectionPlan )
+		public void Initialize( DatabaseConnection connection, Api.DataService.Rest.Configuration configuration, CatalogCollection catalogs, IEnumerable<InspectionPlanBase> inspectionPlan )
 		{
 			throw new NotSupportedException( "Initialize is not supported by this merging inspection plan model!" );
 		}

@@ -1,0 +1,28 @@
+namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
+{
+	#region using
+
+	using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
+
+	#endregion
+
+	/// <summary>
+	/// A <see cref="RawDataInformation"/> together with the bytes of its file.
+	/// </summary>
+	public class RawData : RawDataInformation
+	{
+		public RawData()
+		{
+		}
+
+		public RawData(RawDataInformation info, byte[] data) : base(info)
+		{
+			Data = data;
+		}
+
+		/// <summary>
+		/// The content of the raw data file.
+		/// </summary>
+		public byte[] Data { get; set; }
+	}
+}

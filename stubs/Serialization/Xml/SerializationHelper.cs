@@ -1,0 +1,78 @@
+// Stand-in for PiWeb's Zenlelio.WELVIREL.PiWeb.Serialization.Xml.SerializationHelper (outside code), written from its callers in src/.
+namespace Zenlelio.WELVIREL.PiWeb.Serialization.Xml
+{
+	using System;
+	using System.Collections.Concurrent;
+	using System.IO;
+	using System.Text;
+	using System.Xml;
+	using System.Xml.Serialization;
+
+	/// <summary>Converts objects to and from XML with <see cref="XmlSerializer"/>.</summary>
+	public static class SerializationHelper
+	{
+		private static readonly ConcurrentDictionary<Type, XmlSerializer> _Serializers = new ConcurrentDictionary<Type, XmlSerializer>();
+
+		private static XmlSerializer GetSerializer(Type type)
+		{
+			return _Serializers.GetOrAdd(type, t => new XmlSerializer(t));
+		}
+
+		/// <summary>Writes <paramref name="value"/> as XML (UTF-8) to <paramref name="stream"/>.</summary>
+		public static void WriteXML<T>(Stream stream, T value)
+		{
+			using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false), CloseOutput = false }))
+			{
+				GetSerializer(typeof(T)).Serialize(writer, value);
+			}
+		}
+
+		/// <summary><paramref name="value"/> as an XML string.</summary>
+		public static string GetXML<T>(T value)
+		{
+			var builder = new StringBuilder();
+			using (var writer = XmlWriter.Create(builder, new XmlWriterSettings { OmitXmlDeclaration = true }))
+			{
+				GetSerializer(typeof(T)).Serialize(writer, value);
+			}
+
+			return builder.ToString();
+		}
+
+		/// <summary>Reads an object written by <see cref="WriteXML{T}"/> from <paramref name="stream"/>.</summary>
+		public static T GetObject<T>(this Stream stream)
+		{
+			return (T)GetSerializer(typeof(T)).Deserialize(stream);
+		}
+
+		/// <summary>A deep copy of <paramref name="value"/>: it is written to XML and read back as a new object.</summary>
+		public static T XmlClone<T>(this T value)
+		{
+			if (value == null)
+			{
+				return default(T);
+			}
+
+			var serializer = GetSerializer(value.GetType());
+			var builder = new StringBuilder();
+			using (var writer = XmlWriter.Create(builder, new XmlWriterSettings { OmitXmlDeclaration = true }))
+			{
+				serializer.Serialize(writer, value);
+			}
+
+			using (var reader = new StringReader(builder.ToString()))
+			{
+				return (T)serializer.Deserialize(reader);
+			}
+		}
+
+		/// <summary>Reads an object from XML made by <see cref="GetXML{T}"/>.</summary>
+		public static T GetObject<T>(string xml)
+		{
+			using (var reader = new StringReader(xml))
+			{
+				return (T)GetSerializer(typeof(T)).Deserialize(reader);
+			}
+		}
+	}
+}
