@@ -308,7 +308,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 			var refreshed = false;
 			var partPathString = partPath.ToString();
 			try {
-				if (!fetchedParts.TryGetValue(partPath, out var part)) {
+				if (!fetchedParts.TryGetValue(partPath, out var part) || part == null) {
 					Log.DebugFormat($"'{partPath}' doesn't seem to exist in PiWeb Server - refetching parent path '{(partPath.ParentPartPath.IsRoot ? "<< Root >>" : partPath.ParentPartPath.ToString())}'...");
 					// if the refreshable part's parent no longer exist, refetch it's parent so the part gets
 					// purged out of the cache properly
@@ -1093,8 +1093,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 								                                                            };
 								item.ChildrenFetched = true;
 								item.AddChild(parentItem);
-								item = parentItem;
 							}
+							item = parentItem;
 						}
 					}
 
@@ -1104,6 +1104,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 						           	ChildrenFetched = true
 						           };
 						InitializeModelItem(item, plan, attributeCache);
+						parentItem.ChildrenFetched = true;
 						parentItem.AddChild(item);
 					}
 				}

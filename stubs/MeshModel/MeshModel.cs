@@ -47,32 +47,19 @@ namespace Zenlelio.WELVIREL.PiWeb.MeshModel
 			}
 		}
 
-		/// <summary>Reads contents written by <see cref="Serialize"/>; throws <see cref="InvalidDataException"/> for anything else.</summary>
+		/// <summary>Reads contents written by <see cref="Serialize"/>; throws for anything else.</summary>
 		public static MeshModel Deserialize(Stream stream)
 		{
 			using (var reader = new BinaryReader(stream, Encoding.UTF8, true))
 			{
-				try
+				if (reader.ReadString() != FormatMark)
 				{
-					if (reader.ReadString() != FormatMark)
-					{
-						throw new InvalidDataException("The data is not a mesh model.");
-					}
-
-					var name = reader.ReadString();
-					var length = reader.ReadInt32();
-					var data = reader.ReadBytes(length);
-					if (data.Length != length)
-					{
-						throw new InvalidDataException("The mesh model data is truncated.");
-					}
-
-					return new MeshModel(name, data);
+					throw new InvalidDataException("The data is not a mesh model.");
 				}
-				catch (EndOfStreamException ex)
-				{
-					throw new InvalidDataException("The mesh model data is truncated.", ex);
-				}
+
+				var name = reader.ReadString();
+				var data = reader.ReadBytes(reader.ReadInt32());
+				return new MeshModel(name, data);
 			}
 		}
 	}

@@ -72,7 +72,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Server
 			{
 				Version = version,
 				WsdlVersion = version,
-				SecurityEnabled = false,
+				SecurityEnabled = Url.StartsWith("https:", StringComparison.OrdinalIgnoreCase), // a server reached over https is taken to have security on
 				Edition = "In-memory server " + Url
 			};
 		}

@@ -505,7 +505,14 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
                 WriteUpdateAttributesToParentPart(changedParents, versionInfo).ConfigureAwait(false).GetAwaiter().GetResult();
             }
 
-            RevertChanges();
+            if (path != null)
+            {
+                RevertChanges(path);
+            }
+            else
+            {
+                RevertChanges();
+            }
             RefreshParts(changedParents.ToArray());
         }
 

@@ -108,6 +108,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		private void FilterOnChanged(object sender, EventArgs e)
 		{
 			InvalidateRootPart();
+			RaiseFilterChanged();
 		}
 
 		private void RaiseFilterChanged()

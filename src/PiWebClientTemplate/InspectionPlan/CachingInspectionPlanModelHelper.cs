@@ -156,14 +156,14 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		{
 			IInspectionPlanEntity parent = this[parentPath];
 
-			if (parent == null)
+			if (parent == null && !ParentChildTable.ContainsKey(parentPath))
 			{
 				return EmptyInspectionPlanEntityList;
 			}
 
 			var descendants = InternalEnumerateDescendants(parentPath, mode);
 
-			return includeParent ? new[] { parent }.Concat(descendants) : descendants;
+			return includeParent && parent != null ? new[] { parent }.Concat(descendants) : descendants;
 		}
 
 		private IEnumerable<IInspectionPlanEntity> InternalEnumerateDescendants(PathInformation parentPath, EnumerationMode mode)
@@ -227,7 +227,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		private IEnumerable<IInspectionPlanEntity> EnumerateOwnedCharacteristicsDepthFirst(PathInformation parentPath, Func<IInspectionPlanEntity, bool> filter = null)
 		{
-			if (parentPath.Type != InspectionPlanEntity.Characteristic)
+			if (parentPath.Type != InspectionPlanEntity.Part)
 			{
 				yield break;
 			}
@@ -256,7 +256,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 			Dictionary<PathInformation, List<SimpleInspectionPlanEntity>> parentChildTable = new Dictionary<PathInformation, List<SimpleInspectionPlanEntity>>();
 			List<SimpleInspectionPlanEntity> cacheCopy = new List<SimpleInspectionPlanEntity>(_Cache);
-			cacheCopy.Sort(Comparer);
 
 			foreach (SimpleInspectionPlanEntity entity in cacheCopy)
 			{
@@ -280,6 +279,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				}
 
 				childEntities.Add(entity);
+			}
+
+			foreach (List<SimpleInspectionPlanEntity> childEntities in parentChildTable.Values)
+			{
+				childEntities.Sort(Comparer);
 			}
 
 			_ParentChildTable = parentChildTable;

@@ -7,9 +7,8 @@ namespace Zenlelio.WELVIREL.PiWeb.Metrology.Limits
 	public static class LimitAlgorithms
 	{
 		/// <summary>
-		/// Limits that take the share <paramref name="limitUsage"/> (1 = the whole) of each side of the tolerance, measured from the
-		/// reference point of <paramref name="mode"/>. A side with a natural boundary, without tolerance or without reference point
-		/// keeps the side of <paramref name="configuredLimits"/>.
+		/// Limits at the share <paramref name="limitUsage"/> (1 = all) of each side of the tolerance from the reference point of <paramref name="mode"/>;
+		/// a side with a natural boundary or no tolerance keeps <paramref name="configuredLimits"/>' side.
 		/// </summary>
 		public static Tolerance CalculateAutoLimit(ToleranceUsageMode mode, double limitUsage, Tolerance configuredLimits, Tolerance tolerance, double? nominal, bool naturalLowerBorder, bool naturalUpperBorder)
 		{
@@ -25,10 +24,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Metrology.Limits
 			return new Tolerance(lower, upper);
 		}
 
-		/// <summary>
-		/// The interval of a control chart: with <paramref name="autoLimit"/> the calculated limits where there are some (not on a side
-		/// with a natural boundary), else the configured ones.
-		/// </summary>
+		/// <summary>With <paramref name="autoLimit"/> the calculated limits where given (not on a natural boundary's side), else the configured ones.</summary>
 		public static Tolerance GetControlChartInterval(bool autoLimit, Tolerance configuration, Tolerance calculationResult, bool naturalLowerBorder, bool naturalUpperBorder)
 		{
 			configuration = configuration ?? Tolerance.Unbounded;
@@ -42,10 +38,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Metrology.Limits
 			return new Tolerance(lower, upper);
 		}
 
-		/// <summary>
-		/// The point tolerance usage is measured from: the middle of a two-sided tolerance, or (mode <see cref="ToleranceUsageMode.RelativeToNominal"/>,
-		/// and always for a one-sided tolerance) the nominal value when it lies within the tolerance.
-		/// </summary>
+		/// <summary>The point usage is measured from: the nominal value of a one-sided tolerance, else the middle or (by mode) the nominal value within the tolerance.</summary>
 		internal static double? GetReferencePoint(ToleranceUsageMode mode, Tolerance tolerance, double? nominal)
 		{
 			if (tolerance == null || tolerance.IsUnbounded)
@@ -67,19 +60,16 @@ namespace Zenlelio.WELVIREL.PiWeb.Metrology.Limits
 			return middle;
 		}
 
-		/// <summary>
-		/// The share of the limits that <paramref name="actual"/> uses from <paramref name="reference"/>: 1 at the upper limit,
-		/// -1 at the lower one; null when the side has no limit.
-		/// </summary>
+		/// <summary>The share of the limits <paramref name="actual"/> uses from <paramref name="reference"/>: 1 at the upper, -1 at the lower; null without limit.</summary>
 		internal static double? GetUsage(double actual, double reference, Tolerance limits)
 		{
-			if (actual >= reference)
+			if (actual == reference)
 			{
-				if (actual == reference)
-				{
-					return 0;
-				}
+				return 0;
+			}
 
+			if (actual > reference)
+			{
 				return limits.UpperTol != null && limits.UpperTol != reference ? (actual - reference) / (limits.UpperTol - reference) : null;
 			}
 

@@ -30,13 +30,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Serialization.Xml
 		/// <summary><paramref name="value"/> as an XML string.</summary>
 		public static string GetXML<T>(T value)
 		{
-			var builder = new StringBuilder();
-			using (var writer = XmlWriter.Create(builder, new XmlWriterSettings { OmitXmlDeclaration = true }))
-			{
-				GetSerializer(typeof(T)).Serialize(writer, value);
-			}
-
-			return builder.ToString();
+			return ToXml(value, typeof(T));
 		}
 
 		/// <summary>Reads an object written by <see cref="WriteXML{T}"/> from <paramref name="stream"/>.</summary>
@@ -45,33 +39,34 @@ namespace Zenlelio.WELVIREL.PiWeb.Serialization.Xml
 			return (T)GetSerializer(typeof(T)).Deserialize(stream);
 		}
 
-		/// <summary>A deep copy of <paramref name="value"/>: it is written to XML and read back as a new object.</summary>
-		public static T XmlClone<T>(this T value)
-		{
-			if (value == null)
-			{
-				return default(T);
-			}
-
-			var serializer = GetSerializer(value.GetType());
-			var builder = new StringBuilder();
-			using (var writer = XmlWriter.Create(builder, new XmlWriterSettings { OmitXmlDeclaration = true }))
-			{
-				serializer.Serialize(writer, value);
-			}
-
-			using (var reader = new StringReader(builder.ToString()))
-			{
-				return (T)serializer.Deserialize(reader);
-			}
-		}
-
 		/// <summary>Reads an object from XML made by <see cref="GetXML{T}"/>.</summary>
 		public static T GetObject<T>(string xml)
 		{
+			return (T)FromXml(xml, typeof(T));
+		}
+
+		/// <summary>A deep copy of <paramref name="value"/>: it is written to XML and read back as a new object.</summary>
+		public static T XmlClone<T>(this T value)
+		{
+			return value == null ? default(T) : (T)FromXml(ToXml(value, value.GetType()), value.GetType());
+		}
+
+		private static string ToXml(object value, Type type)
+		{
+			var builder = new StringBuilder();
+			using (var writer = XmlWriter.Create(builder, new XmlWriterSettings { OmitXmlDeclaration = true }))
+			{
+				GetSerializer(type).Serialize(writer, value);
+			}
+
+			return builder.ToString();
+		}
+
+		private static object FromXml(string xml, Type type)
+		{
 			using (var reader = new StringReader(xml))
 			{
-				return (T)GetSerializer(typeof(T)).Deserialize(reader);
+				return GetSerializer(type).Deserialize(reader);
 			}
 		}
 	}

@@ -4,16 +4,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Statistics.Integration
 	/// <summary>Names the characteristic attributes that hold the configured limits of a control chart.</summary>
 	public class ControlChartInterval
 	{
-		public ControlChartInterval()
-		{
-		}
-
-		public ControlChartInterval(ushort? lowerLimitKey, ushort? upperLimitKey)
-		{
-			LowerLimitKey = lowerLimitKey;
-			UpperLimitKey = upperLimitKey;
-		}
-
 		public ushort? LowerLimitKey { get; set; }
 
 		public ushort? UpperLimitKey { get; set; }

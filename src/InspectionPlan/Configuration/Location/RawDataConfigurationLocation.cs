@@ -37,7 +37,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration.Location
 			}
 
 			var nestedFrame = new System.Windows.Threading.DispatcherFrame();
-			var _ = task.ContinueWith(_ => nestedFrame.Continue = false);
+			var _ = task.ContinueWith(_ =>
+			{
+				nestedFrame.Continue = false;
+				nestedFrame.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Send, new System.Windows.Threading.DispatcherOperationCallback(arg => null), null);
+			});
 			System.Windows.Threading.Dispatcher.PushFrame(nestedFrame);
 			// only included to propagate exceptions
 			task.Wait();

@@ -142,7 +142,18 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		}
 
 		public void Serialize(IWritableNode node)
-		{}
+		{
+			node.WriteBooleanElement("EnablePerUserQdbConfiguration", EnablePerUserQdbConfiguration);
+			node.WriteEnumElement("PiWebMode", PiWebMode);
+			node.WriteBooleanElement("SaveUpdateAttributesToPart", SaveUpdateAttributesToPart);
+			node.WriteStringElement("EagerlyFetchedParts", string.Join("|", EagerlyFetchedParts));
+			if (ToleranceLimitsConfiguration != null)
+			{
+				node.WriteEnumElement("ToleranceUsageMode", ToleranceLimitsConfiguration.ToleranceUsageMode);
+				node.WriteEnumElement("AutoWarningLimitMode", ToleranceLimitsConfiguration.WarningLimits.AutoLimit ? AutoWarningLimitMode.ByNominalValue : AutoWarningLimitMode.None);
+				node.WriteStringElement("AutoWarningLimitToleranceUsage", ToleranceLimitsConfiguration.WarningLimits.AutoLimitToleranceUsage.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			}
+		}
 
 		public bool Deserialize(IReadableNode node)
 		{

@@ -60,9 +60,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 			}
 		}
 
+		/// <summary>The path with <paramref name="element"/> appended; an element without a name (the root's, as a saved plan names it) adds nothing.</summary>
 		public static PathInformation Combine(PathInformation path, PathElement element)
 		{
-			return new PathInformation((path ?? Root)._Elements.Concat(new[] { element }));
+			return new PathInformation((path ?? Root)._Elements.Concat(new[] { element }).Where(e => !string.IsNullOrEmpty(e.Value)));
 		}
 
 		public static PathInformation Combine(PathInformation path, PathInformation relative)

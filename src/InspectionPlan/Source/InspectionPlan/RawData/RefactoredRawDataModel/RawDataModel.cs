@@ -244,16 +244,16 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
             {
                 var rawDataExists = false;
                 var doUpload = true;
+                if (rawData.MD5 == Guid.Empty)
+                {
+                    rawData.MD5 = HashBuilder.ComputeHash(rawData.Data);
+                }
                 if (dict.ContainsKey(rawData.Target.Uuid))
                 {
                     foreach (var info in dict[rawData.Target.Uuid])
                     {
                         if (info.FileName == rawData.FileName)
                         {
-                            if (rawData.MD5 == Guid.Empty)
-                            {
-                                rawData.MD5 = HashBuilder.ComputeHash(rawData.Data);
-                            }
                             doUpload = info.MD5 != rawData.MD5 || info.MD5 == Guid.Empty;
                             rawData.Key = info.Key;
                             rawDataExists = true;

@@ -1081,7 +1081,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 							foreach (var i in indices)
 							{
 								var key = definition[index++].Key;
-								if (i > 0 && i <= items.Length && items[i].Key != null)
+								if (i > 0 && i < items.Length && items[i].Key != null)
 								{
 									var arr = items[i].Value;
 									if (!FindInternedAttributeValue(arr, key, out var internedValue))

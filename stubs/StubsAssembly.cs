@@ -1,1 +1,0 @@
-namespace Zenlelio.WELVIREL.PiWeb { internal static class StubsAssembly { } }
