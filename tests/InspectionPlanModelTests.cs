@@ -252,6 +252,22 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		}
 
 		[Fact]
+		public void RefreshParts_OfACharacteristicDeletedOnTheServer_RaisesItemsChanged()
+		{
+			var plan = Plan();
+			var model = Connected(Seed("mem://ipm-refresh-changed", VersioningType.None, plan));
+			model.GetChildren(PathInformation.Root, false);
+			var changed = new List<PathInformation>();
+			model.ItemsChanged += (s, e) => changed.AddRange(e.Paths);
+
+			Rest("mem://ipm-refresh-changed").DeleteCharacteristics(new[] { plan[5].Uuid }).Wait();
+			model.RefreshParts(P("Engine"));
+
+			Assert.Equal(new[] { P("Engine") }, changed);
+			Assert.Null(model[plan[5].Uuid]);
+		}
+
+		[Fact]
 		public void RefreshParts_OfAPartDeletedOnTheServer_RemovesIt()
 		{
 			var plan = Plan();

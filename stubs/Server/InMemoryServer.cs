@@ -94,7 +94,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Server
 			if (configuration == null)
 				throw new ArgumentNullException(nameof(configuration));
 			lock (Lock)
+			{
+				// like a server, it keeps the definitions ordered by key
 				_Configuration = DtoCopy.DeepCopy(configuration);
+				_Configuration.PartAttributes = _Configuration.PartAttributes.OrderBy(d => d.Key).ToArray();
+				_Configuration.CharacteristicAttributes = _Configuration.CharacteristicAttributes.OrderBy(d => d.Key).ToArray();
+			}
 		}
 
 		public Catalog[] GetCatalogs()
