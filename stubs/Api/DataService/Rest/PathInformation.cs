@@ -147,8 +147,12 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 		public override string ToString()
 		{
 			var builder = new StringBuilder("/");
-			foreach (var element in _Elements)
-				builder.Append(element);
+			for (var i = 0; i < _Elements.Length; i++)
+			{
+				if (i > 0 && _Elements[i - 1].Type == InspectionPlanEntity.Characteristic)
+					builder.Append('/');
+				builder.Append(_Elements[i]);
+			}
 			return builder.ToString();
 		}
 	}
