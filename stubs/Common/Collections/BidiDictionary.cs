@@ -51,8 +51,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 
 		public bool TryGetValue(TLeft left, out TRight right) => _LeftToRight.TryGetValue(left, out right);
 
-		public bool TryGetLeft(TRight right, out TLeft left) => _RightToLeft.TryGetValue(right, out left);
-
 		public IEnumerator<KeyValuePair<TLeft, TRight>> GetEnumerator()
 		{
 			foreach (var left in _LeftOrder)
