@@ -36,7 +36,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			return part + new PathElement(InspectionPlanEntity.Characteristic, name);
 		}
 
-		private static string Names(IEnumerable<IInspectionPlanEntity> entities)
+		internal static string Names(IEnumerable<IInspectionPlanEntity> entities)
 		{
 			return string.Join(",", entities.Select(e => e.Path.Name).OrderBy(n => n));
 		}

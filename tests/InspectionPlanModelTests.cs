@@ -37,12 +37,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			};
 		}
 
-		private static PathInformation P(string text)
-		{
-			return new PathInformation(text.Split('/').Select(n => n.StartsWith("#")
-				? new PathElement(InspectionPlanEntity.Characteristic, n.Substring(1))
-				: new PathElement(InspectionPlanEntity.Part, n)));
-		}
+		private static PathInformation P(string text) => OfflineInspectionPlanModelTests.P(text);
 
 		private static InspectionPlanBase Entity(string path, params Attribute[] attributes)
 		{
@@ -108,10 +103,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			return model;
 		}
 
-		private static string Names(IEnumerable<IInspectionPlanEntity> entities)
-		{
-			return string.Join(",", entities.Select(e => e.Path.Name));
-		}
+		private static string Names(IEnumerable<IInspectionPlanEntity> entities) => OfflineInspectionPlanModelTests.Names(entities);
 
 		[Fact]
 		public void Connect_ReadsThePartAndItsCharacteristic()

@@ -92,10 +92,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			return new WritableInspectionPlanModel(model);
 		}
 
-		private static string Names(IEnumerable<IInspectionPlanEntity> entities)
-		{
-			return string.Join(",", entities.Select(e => e.Path.Name).OrderBy(n => n));
-		}
+		private static string Names(IEnumerable<IInspectionPlanEntity> entities) => FilteringInspectionPlanModelTests.Names(entities);
 
 		private sealed class AllFilter : IFilter
 		{

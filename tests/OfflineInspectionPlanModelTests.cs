@@ -28,7 +28,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			return new SimpleInspectionPlanEntity(path, path.Type);
 		}
 
-		private static string Names(IEnumerable<IInspectionPlanEntity> entities)
+		internal static string Names(IEnumerable<IInspectionPlanEntity> entities)
 		{
 			return string.Join(",", entities.Select(e => e.Path.Name));
 		}

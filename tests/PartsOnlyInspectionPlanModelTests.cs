@@ -32,10 +32,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			return connection;
 		}
 
-		private static string Names(IEnumerable<IInspectionPlanEntity> entities)
-		{
-			return string.Join(",", entities.Select(e => e.Path.Name).OrderBy(n => n));
-		}
+		private static string Names(IEnumerable<IInspectionPlanEntity> entities) => FilteringInspectionPlanModelTests.Names(entities);
 
 		[Fact]
 		public void Connect_ReadsThePartsOnly()
