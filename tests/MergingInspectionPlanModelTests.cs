@@ -232,6 +232,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			Assert.Equal(MergedItemStatus.UnchangedItem, outer.GetEntityStatus(Bore));
 			Assert.Equal(MergedItemStatus.MergedItem, outer.GetEntityStatus(Gear));
 			Assert.Equal(MergedItemStatus.NewItem, outer.GetEntityStatus(Gear, true));
+			Assert.Equal(MergedItemStatus.MergedItem, outer.GetEntityStatus(Bore, true));
 			Assert.Equal(1.5, outer.GetBaseEntity(Bore, true)[2101]);
 			Assert.Equal(3, outer.CollectPathGuids(Bore).Distinct().Count());
 			Assert.Throws<InvalidOperationException>(() => outer.ApplyChangesToBaseModel());
@@ -275,6 +276,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			var display = new FilteredMergingInspectionPlanModel(outer) { HideFilteredItems = true, DisplayModes = MerginModelDisplayModes.DisplayNewItems };
 
 			Assert.Equal("Gear", Names(display.GetChildren(Engine, true)));
+			Assert.Equal("Tooth", Names(display.GetChildren(Gear, true)));
 		}
 	}
 }

@@ -65,7 +65,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 				var entry = RawDataHelper.CreateModelRawDataEntry(cadFile, target, null, false);
 				var pdf = RawDataHelper.CreateModelRawDataEntry(pdfFile, target, null, false);
 				Assert.Null(RawDataHelper.CreateModelRawDataEntry(Path.Combine(folder.FullName, "missing.stp"), target, null, false));
-				Assert.Equal(new[] { "Housing.meshModel", "Drawing.pdf", "application/pdf" }, new[] { entry.FileName, pdf.FileName, pdf.MimeType });
+				Assert.Equal(new[] { "Housing.meshModel", "application/x-zenlelio-piweb-meshmodel", "Drawing.pdf", "application/pdf" }, new[] { entry.FileName, entry.MimeType, pdf.FileName, pdf.MimeType });
 				model.RawDataModel.WriteRawDataAsync(entry, pdf).Wait();
 
 				var infos = model.RawDataModel.GetRawDataInfoAsync(target, true).Result;

@@ -28,9 +28,9 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 	[Collection(nameof(SettingsTests))]
 	public class SettingsTests
 	{
-		private static string BaseFile => Directories.PiWebBaseDirectory + @"\QdbConfiguration.xml";
+		private static string BaseFile => Path.Combine(Directories.PiWebBaseDirectory, "QdbConfiguration.xml");
 
-		private static string AllUsersFile => Directories.PiWebAllUserSettingsDir + @"\QdbConfiguration.xml";
+		private static string AllUsersFile => Path.Combine(Directories.PiWebAllUserSettingsDir, "QdbConfiguration.xml");
 
 		private static string UserFile => Directories.PiWebUserSettingsDir + "QdbConfiguration.xml";
 

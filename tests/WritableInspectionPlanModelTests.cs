@@ -147,12 +147,14 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		{
 			var model = await Writable("mem://writable-delete");
 			await model.AddRange(new[] { E("Gear"), E("Gear/Shaft"), E("Gear/#Tooth"), E("Gear/Shaft/#Dia") });
+			model.SetAttributeValue(model[P("Engine/#Axis")], 2101, 4.0);
 
 			await model.DeleteRange(new[] { P("Engine/Head"), P("Engine/Head/#Valve"), P("Engine/#Axis") });
 			await model.ClearPart(P("Gear"), new[] { ClearPartKeepEntities.Parts });
 
 			Assert.Equal("/Engine/,/Gear/,/Engine/Bore,/Gear/Shaft/", Tree(Server(model)));
 			Assert.Equal(Tree(Server(model)), Tree(model));
+			Assert.False(model.HasChanges);
 		}
 
 		[Fact]

@@ -75,10 +75,10 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 		public static void ExecuteRawDataForFormPlots(params RawData[] rawDatas)
 		{
 			var directoryInfo = CreateTempDirectory();
-			var monitorFileName = Application.StartupPath + "\\Monitor.exe";
+			var monitorFileName = Path.Combine(Application.StartupPath, "Monitor.exe");
 			if (!File.Exists(monitorFileName))
 			{
-				monitorFileName = Application.StartupPath + "\\..\\..\\..\\Monitor\\bin\\Debug\\Monitor.exe";
+				monitorFileName = Path.Combine(Application.StartupPath, "..", "..", "..", "Monitor", "bin", "Debug", "Monitor.exe");
 			}
 
 			if (!File.Exists(monitorFileName))
@@ -115,10 +115,10 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 			startInfo.UseShellExecute = true;
 			File.WriteAllBytes(startInfo.FileName, data.Data);
 
-			string generateFilePath = Application.StartupPath + "\\MibaGenerator.exe";
+			string generateFilePath = Path.Combine(Application.StartupPath, "MibaGenerator.exe");
 			if (!File.Exists(generateFilePath))
 			{
-				generateFilePath = Application.StartupPath + "\\..\\..\\..\\MibaGenerator\\bin\\Debug\\MibaGenerator.exe";
+				generateFilePath = Path.Combine(Application.StartupPath, "..", "..", "..", "MibaGenerator", "bin", "Debug", "MibaGenerator.exe");
 			}
 
 			if (IsValidCadModel(data.FileName) && File.Exists(generateFilePath))

@@ -3,12 +3,12 @@ namespace Zenlelio.WELVIREL.PiWeb.MeshModel
 {
 	using System;
 	using System.IO;
-	using System.Text;
+	using System.IO.Compression;
 
 	/// <summary>A CAD model as the library stores it in a ".meshModel" raw data file: a name and the model's bytes.</summary>
 	public class MeshModel
 	{
-		private const string FormatMark = "MeshModel stand-in 1";
+		private const string EntryExtension = ".model";
 
 		public MeshModel(string name, byte[] data)
 		{
@@ -30,17 +30,15 @@ namespace Zenlelio.WELVIREL.PiWeb.MeshModel
 			}
 		}
 
-		/// <summary>The ".meshModel" file contents: a format mark, the name and the bytes.</summary>
+		/// <summary>The ".meshModel" file contents: a zip archive with one entry, named after the model, holding the bytes.</summary>
 		public byte[] Serialize()
 		{
 			using (var stream = new MemoryStream())
 			{
-				using (var writer = new BinaryWriter(stream, Encoding.UTF8, true))
+				using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
+				using (var entry = archive.CreateEntry((Name ?? "") + EntryExtension).Open())
 				{
-					writer.Write(FormatMark);
-					writer.Write(Name ?? "");
-					writer.Write(Data.Length);
-					writer.Write(Data);
+					entry.Write(Data, 0, Data.Length);
 				}
 
 				return stream.ToArray();
@@ -50,16 +48,19 @@ namespace Zenlelio.WELVIREL.PiWeb.MeshModel
 		/// <summary>Reads contents written by <see cref="Serialize"/>; throws for anything else.</summary>
 		public static MeshModel Deserialize(Stream stream)
 		{
-			using (var reader = new BinaryReader(stream, Encoding.UTF8, true))
+			using (var archive = new ZipArchive(stream, ZipArchiveMode.Read, true))
 			{
-				if (reader.ReadString() != FormatMark)
+				if (archive.Entries.Count != 1 || !archive.Entries[0].FullName.EndsWith(EntryExtension, StringComparison.Ordinal))
 				{
 					throw new InvalidDataException("The data is not a mesh model.");
 				}
 
-				var name = reader.ReadString();
-				var data = reader.ReadBytes(reader.ReadInt32());
-				return new MeshModel(name, data);
+				using (var entry = archive.Entries[0].Open())
+				using (var data = new MemoryStream())
+				{
+					entry.CopyTo(data);
+					return new MeshModel(Path.GetFileNameWithoutExtension(archive.Entries[0].FullName), data.ToArray());
+				}
 			}
 		}
 	}

@@ -198,6 +198,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
                 }
             }
 
+            foreach (var path in paths2Delete)
+            {
+                OverlayModel.Remove(path);
+            }
+
             var changedParents = RemoveDuplicateParentPaths(paths2Delete.Select(path => path.ParentPath).Distinct().ToArray()).FindParentParts();
 
             if (InspectionPlanConfiguration.Configuration.SaveUpdateAttributesToPart && saveUpdateAttributes)

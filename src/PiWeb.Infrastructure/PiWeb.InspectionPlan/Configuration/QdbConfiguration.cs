@@ -59,13 +59,13 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		{
 			InspectionPlanConfiguration result = null;
 
-			var path = Directories.PiWebBaseDirectory + @"\QdbConfiguration.xml";
+			var path = Path.Combine(Directories.PiWebBaseDirectory, "QdbConfiguration.xml");
 			if (File.Exists(path))
 			{
 				result = LoadFrom(path);
 			}
 
-			path = Directories.PiWebAllUserSettingsDir + @"\QdbConfiguration.xml";
+			path = Path.Combine(Directories.PiWebAllUserSettingsDir, "QdbConfiguration.xml");
 			if (File.Exists(path))
 			{
 				result = LoadFrom(path);

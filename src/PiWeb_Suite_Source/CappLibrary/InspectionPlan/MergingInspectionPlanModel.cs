@@ -800,7 +800,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				result = MergedItemStatus.MergedItem;
 			}
 
-			if( diffOnLeafModel && result < MergedItemStatus.UnchangedItem && this.BaseModel is MergingInspectionPlanModel mergingBaseModel )
+			if( diffOnLeafModel && result > MergedItemStatus.NewItem && this.BaseModel is MergingInspectionPlanModel mergingBaseModel )
 			{
 				var subResult = mergingBaseModel.GetEntityStatus( entityPath, true, pseudoChangeInManualToleranceInput );
 				if( subResult < result )
