@@ -112,7 +112,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		}
 
 		[Fact]
-		public void FilterChanged_WhenTheFilterIsReplacedOrChanges()
+		public void FilterChanged_WhenTheFilterIsReplaced_AndAChangeInsideRefreshesTheView()
 		{
 			var filter = new NameFilter("Tooth");
 			var filtering = new FilteringInspectionPlanModel(Connect("mem://filter-changed"), filter) { HideFilteredItems = true };
@@ -129,7 +129,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			filter.SetName("Tooth");
 			filtering.Filter = filtering.Filter;
 			Assert.Equal("Bore", Names(filtering.GetChildren(Engine, true)));
-			Assert.Equal(2, changed);
+			Assert.Equal(1, changed);
 			Assert.Equal(2, fetched);
 			Assert.Throws<ArgumentException>(() => filtering.Filter = null);
 		}

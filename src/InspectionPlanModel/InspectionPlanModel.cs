@@ -471,7 +471,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 										_ServiceInformation.Edition);
 					}
 
-					_RawDataModel = new RawDataModel(new RawDataService.Rest.InternalRawDataServiceRestClient(DatabaseService.RawDataServiceRest));
+					_RawDataModel = new RawDataModel(DatabaseService.RawDataServiceRest);
 					Notifier.SetProgress();
 				}
 			} catch (Exception ex) {
@@ -517,7 +517,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 				                                                               loginRequestHandler ?? LoginRequestHandlerFactory.CreateWithoutContext());
 
 				_ServiceInformation = DatabaseService.DataServiceRest.GetServiceInformation().GetAwaiter().GetResult();
-				_RawDataModel = new RawDataModel(new RawDataService.Rest.InternalRawDataServiceRestClient(DatabaseService.RawDataServiceRest));
+				_RawDataModel = new RawDataModel(DatabaseService.RawDataServiceRest);
 				_IsConnected = true;
 			}
 
@@ -1104,7 +1104,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 						           	ChildrenFetched = true
 						           };
 						InitializeModelItem(item, plan, attributeCache);
-						parentItem.ChildrenFetched = true;
 						parentItem.AddChild(item);
 					}
 				}

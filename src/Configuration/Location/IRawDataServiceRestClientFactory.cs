@@ -3,7 +3,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration.Location
 	#region using
 
 	using System;
-	using Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawDataService.Rest;
+	using RawDataService.Rest;
 
 	#endregion
 

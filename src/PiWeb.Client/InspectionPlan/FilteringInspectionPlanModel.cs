@@ -108,7 +108,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		private void FilterOnChanged(object sender, EventArgs e)
 		{
 			InvalidateRootPart();
-			RaiseFilterChanged();
 		}
 
 		private void RaiseFilterChanged()

@@ -166,7 +166,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 							stopwatch.ElapsedMilliseconds);
 					}
 
-					_RawDataModel = new RawDataModel(new RawDataService.Rest.InternalRawDataServiceRestClient(_DatabaseService.RawDataServiceRest));
+					_RawDataModel = new RawDataModel(_DatabaseService.RawDataServiceRest);
 					Notifier.SetProgress();
 
 					_IsConnected = true;

@@ -1,6 +1,6 @@
 using Zenlelio.WELVIREL.PiWeb.Api.Common.Client;
 using Zenlelio.WELVIREL.PiWeb.Connection.Models;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawDataService.Rest;
+using RawDataService.Rest;
 using System;
 using System.Threading;
 using QdbInterfaces;
@@ -24,7 +24,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration.Location
 		
 		public IInternalRawDataServiceRestClient GetRawDataServiceRestClient()
 		{
-			return new InternalRawDataServiceRestClient(_QualityDatabase.Value.RawDataServiceRest);
+			return _QualityDatabase.Value.RawDataServiceRest;
 		}
 
 		private IQualityDatabase CreateQualityDatabase()

@@ -5,7 +5,7 @@ using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.Exceptions;
 using Zenlelio.WELVIREL.PiWeb.ConfigurationFramework.StreamConverters;
 using Zenlelio.WELVIREL.PiWeb.Logging.LogAdapter.Messages;
 using Zenlelio.WELVIREL.PiWeb.Logging.LogAdapter.Messages.MessageLog;
-using Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawDataService.Rest;
+using RawDataService.Rest;
 using System;
 using System.IO;
 using System.Linq;

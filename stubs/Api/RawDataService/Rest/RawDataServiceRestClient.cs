@@ -2,9 +2,11 @@
 namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest
 {
 	using System;
+	using System.Collections.Generic;
 	using System.Linq;
 	using System.Threading;
 	using System.Threading.Tasks;
+	using global::RawDataService.Rest;
 	using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Filter.Conditions;
 	using Zenlelio.WELVIREL.PiWeb.Server;
 
@@ -12,7 +14,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest
 	/// The client of a server's raw data service: files attached to parts, characteristics, measurements and values.
 	/// It works on the in-memory server of its url; what it returns are copies.
 	/// </summary>
-	public sealed class RawDataServiceRestClient : IDisposable
+	public sealed class RawDataServiceRestClient : IInternalRawDataServiceRestClient, IDisposable
 	{
 		private readonly InMemoryServer _Server;
 		private bool _Disposed;
@@ -22,18 +24,20 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest
 			_Server = server ?? throw new ArgumentNullException(nameof(server));
 		}
 
-		/// <summary>The descriptions of the files of the targets that match <paramref name="filter"/> (all if null).</summary>
-		public Task<RawDataInformation[]> ListRawData(RawDataTargetEntity[] targets, FilterCondition filter = null, CancellationToken cancellationToken = default)
+		/// <summary>The descriptions of the files of the query's targets that match <paramref name="filter"/> (all if null).</summary>
+		public Task<RawDataInformation[]> Fetch(RawDataQuery query, FilterCondition filter, CancellationToken cancellationToken = default)
 		{
-			return ClientCall.Run(_Disposed, cancellationToken, () => _Server.RawData.List(targets, filter));
+			if (query == null)
+				throw new ArgumentNullException(nameof(query));
+			return ClientCall.Run(_Disposed, cancellationToken, () => _Server.RawData.List(query.Targets, filter));
 		}
 
 		/// <summary>The descriptions of the files of the parts (the empty uuid is the root part).</summary>
-		public Task<RawDataInformation[]> ListRawDataForParts(Guid[] partUuids, FilterCondition filter = null, CancellationToken cancellationToken = default)
+		public Task<RawDataInformation[]> ListRawDataForParts(Guid[] partUuids, CancellationToken cancellationToken = default)
 		{
 			if (partUuids == null)
 				throw new ArgumentNullException(nameof(partUuids));
-			return ListRawData(partUuids.Select(RawDataTargetEntity.CreateForPart).ToArray(), filter, cancellationToken);
+			return Fetch(new RawDataQuery(partUuids.Select(RawDataTargetEntity.CreateForPart).ToArray()), null, cancellationToken);
 		}
 
 		/// <summary>The bytes of the target's file with the key, or null if there is none.</summary>
@@ -53,6 +57,17 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest
 		public Task<byte[]> GetRawDataForPart(Guid partUuid, int key, CancellationToken cancellationToken = default)
 		{
 			return GetRawData(RawDataTargetEntity.CreateForPart(partUuid), key, cancellationToken);
+		}
+
+		/// <summary>The bytes of each file the infos describe, with its description.</summary>
+		public async Task<IEnumerable<RawData>> GetRawDataBulk(RawDataInformation[] infos, CancellationToken cancellationToken = default)
+		{
+			var result = new List<RawData>(infos.Length);
+			foreach (var info in infos)
+			{
+				result.Add(new RawData(info, await GetRawData(info, cancellationToken).ConfigureAwait(false)));
+			}
+			return result;
 		}
 
 		/// <summary>The preview of the file: for an image the image, else null.</summary>

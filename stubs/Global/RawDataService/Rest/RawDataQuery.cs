@@ -1,11 +1,8 @@
-namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawDataService.Rest
+// Stand-in for PiWeb's RawDataService.Rest.RawDataQuery (outside code), written from its callers in src/.
+namespace RawDataService.Rest
 {
-	#region using
-
 	using System;
 	using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
-
-	#endregion
 
 	/// <summary>
 	/// Selects the raw data of a set of target entities.

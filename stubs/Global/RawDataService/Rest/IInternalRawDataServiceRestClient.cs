@@ -1,15 +1,12 @@
-namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawDataService.Rest
+// Stand-in for PiWeb's RawDataService.Rest.IInternalRawDataServiceRestClient (outside code), written from its callers in src/.
+namespace RawDataService.Rest
 {
-	#region using
-
 	using System;
 	using System.Collections.Generic;
 	using System.Threading;
 	using System.Threading.Tasks;
 	using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Filter.Conditions;
 	using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
-
-	#endregion
 
 	/// <summary>
 	/// The calls of the raw data service that the inspection plan uses.
@@ -30,7 +27,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawDataService.Rest
 		/// <summary>
 		/// Reads the data of several raw data entries at once.
 		/// </summary>
-		Task<IEnumerable<RawData.RawData>> GetRawDataBulk(RawDataInformation[] infos, CancellationToken cancellationToken = default);
+		Task<IEnumerable<RawData>> GetRawDataBulk(RawDataInformation[] infos, CancellationToken cancellationToken = default);
 
 		Task<byte[]> GetRawDataThumbnail(RawDataTargetEntity target, int key, CancellationToken cancellationToken = default);
 

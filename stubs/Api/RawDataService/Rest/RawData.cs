@@ -1,11 +1,6 @@
-namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
+// Stand-in for PiWeb's Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest.RawData (outside code), written from its callers in src/.
+namespace Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest
 {
-	#region using
-
-	using Zenlelio.WELVIREL.PiWeb.Api.RawDataService.Rest;
-
-	#endregion
-
 	/// <summary>
 	/// A <see cref="RawDataInformation"/> together with the bytes of its file.
 	/// </summary>
