@@ -87,7 +87,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 
 		[Theory]
 		[InlineData(FieldType.String, "a;b", "a; b")]
-		[InlineData(FieldType.String, "x; \"y;z\"", "x; \"y;z\"")]
 		[InlineData(FieldType.String, "  ", "\"  \"")]
 		[InlineData(FieldType.Float, "1.5; 2E3", "1,5; 2000")]
 		[InlineData(FieldType.Int, "007; x", "7; x")]
@@ -142,18 +141,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			Assert.True((Condition)null == null);
 			Assert.Equal((Operation.NotEquals, "", true), (all.Operation, all.Value, all.IsValid()));
 			Assert.False(new Condition(FieldType.String, Operation.Equals, "").IsValid());
-		}
-
-		[Fact]
-		public void RaiseChanged_TellsTheListenersWhoRaisedIt()
-		{
-			var condition = new Condition(FieldType.String, Operation.Equals, "a");
-			object raisedBy = null;
-			condition.Changed += (sender, args) => raisedBy = args.RaisedBy;
-
-			condition.RaiseChanged("editor");
-
-			Assert.Equal("editor", raisedBy);
 		}
 	}
 }

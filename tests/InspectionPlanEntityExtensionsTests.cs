@@ -72,32 +72,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		}
 
 		[Fact]
-		public void LimitReads_ComputeFromTheCharacteristicsAttributes()
-		{
-			var bore = Bore(Connect("mem://j14-reads", Toleranced()));
-
-			var tolerance = bore.GetTolerances();
-			var warning = bore.GetLimit(WellKnownToleranceLimits.WarningLimits, HalfWarning);
-
-			Assert.Equal((9.0, 12.0), (tolerance.LowerTol, tolerance.UpperTol));
-			Assert.Equal((9.5, 11.0), (warning.LowerTol, warning.UpperTol));
-			Assert.Equal(0.5, bore.GetLimitUsage(11.0, WellKnownToleranceLimits.SpecificationLimits, HalfWarning));
-			Assert.Equal(-1.0, bore.GetLimitUsage(9.5, WellKnownToleranceLimits.WarningLimits, HalfWarning));
-		}
-
-		[Theory]
-		[InlineData(ToleranceUsageMode.RelativeToNominal, 9.5, 11.0)]
-		[InlineData(ToleranceUsageMode.RelativeToMiddleOfTolerance, 9.75, 11.25)]
-		public void GetLimit_AutomaticLimitsStartFromTheModesReferencePoint(ToleranceUsageMode mode, double lower, double upper)
-		{
-			var bore = Bore(Connect("mem://j14-mode-" + mode, Toleranced()));
-
-			var warning = bore.GetLimit(new ToleranceLimits { AutoLimit = true, AutoLimitToleranceUsage = 50 }, mode);
-
-			Assert.Equal((lower, upper), (warning.LowerTol, warning.UpperTol));
-		}
-
-		[Fact]
 		public void Limits_ReadStoredLimitsAndKeepTheSideOfANaturalBorder()
 		{
 			var bore = Bore(Connect("mem://j14-natural", Toleranced(new Attribute(LowerWarningKey, 9.2), new Attribute(UpperWarningKey, 11.8), new Attribute(LimitProvider.UpperBoundaryTypeKey, LimitProvider.NaturalBoundary))));

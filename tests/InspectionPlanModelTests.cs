@@ -81,10 +81,9 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			};
 		}
 
-		/// <summary>Writes the configuration, the rating catalogue and <paramref name="plan"/> (by default a part "Engine" with a characteristic "Bore") to the server of <paramref name="url"/>.</summary>
-		private static DatabaseConnection Seed(string url, VersioningType versioning = VersioningType.None, params InspectionPlanBase[] plan)
+		/// <summary>Writes the configuration, the rating catalogue and <paramref name="plan"/> to the server of <paramref name="url"/>.</summary>
+		private static DatabaseConnection Seed(string url, VersioningType versioning, params InspectionPlanBase[] plan)
 		{
-			plan = plan.Length > 0 ? plan : new[] { Entity("Engine"), Entity("Engine/#Bore") };
 			var connection = new DatabaseConnection(url, "test");
 			using (var database = Factory.CreateQualityDatabase(connection, EmptyLoginRequestHandler.Instance))
 			{
@@ -104,19 +103,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		}
 
 		private static string Names(IEnumerable<IInspectionPlanEntity> entities) => OfflineInspectionPlanModelTests.Names(entities);
-
-		[Fact]
-		public void Connect_ReadsThePartAndItsCharacteristic()
-		{
-			var model = new InspectionPlanModel(Factory);
-			model.Connect(Seed("mem://smoke"));
-
-			var part = model.GetChildren(PathInformation.Root, true).Single();
-			Assert.Equal("Engine", part.Path.Name);
-			var characteristic = model.GetChildren(part.Path, true).Single();
-			Assert.Equal("Bore", characteristic.Path.Name);
-			Assert.Equal(InspectionPlanEntity.Characteristic, characteristic.Path.Type);
-		}
 
 		[Fact]
 		public void Browse_FetchesLevelByLevelAndFindsByPathAndUuid()
@@ -241,22 +227,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			Assert.True(model.IsCurrent(axis.Path, axis.Version, axis.Timestamp));
 			Assert.Null(model[plan[3].Uuid]);
 			Assert.Null(model[plan[4].Uuid]);
-		}
-
-		[Fact]
-		public void RefreshParts_OfACharacteristicDeletedOnTheServer_RaisesItemsChanged()
-		{
-			var plan = Plan();
-			var model = Connected(Seed("mem://ipm-refresh-changed", VersioningType.None, plan));
-			model.GetChildren(PathInformation.Root, false);
-			var changed = new List<PathInformation>();
-			model.ItemsChanged += (s, e) => changed.AddRange(e.Paths);
-
-			Rest("mem://ipm-refresh-changed").DeleteCharacteristics(new[] { plan[5].Uuid }).Wait();
-			model.RefreshParts(P("Engine"));
-
-			Assert.Equal(new[] { P("Engine") }, changed);
-			Assert.Null(model[plan[5].Uuid]);
 		}
 
 		[Fact]

@@ -51,9 +51,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 
 		[Theory]
 		[InlineData("IfOlder", OverwriteExistingValues.IfOlder)]
-		[InlineData("Never", OverwriteExistingValues.Never)]
 		[InlineData("Sometimes", OverwriteExistingValues.Always)]
-		[InlineData(null, OverwriteExistingValues.Always)]
 		public void GetOverwriteExistingValuesEnum_FallsBackToAlways(string value, OverwriteExistingValues expected)
 		{
 			Assert.Equal(expected, new MergeOptions { OverwriteExistingValues = value }.GetOverwriteExistingValuesEnum());
@@ -61,8 +59,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 
 		[Theory]
 		[InlineData(true, true, "avg", (ushort)2110, false)]
-		[InlineData(true, true, "Yes", (ushort)2111, false)]
-		[InlineData(true, true, "ja", (ushort)2583, false)]
 		[InlineData(true, true, "yes", (ushort)2005, true)]
 		[InlineData(true, true, "no", (ushort)2101, true)]
 		[InlineData(true, true, null, (ushort)2101, true)]

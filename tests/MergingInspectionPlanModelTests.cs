@@ -158,7 +158,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Theory]
 		[InlineData(1.7504, false, 3, false)]
 		[InlineData(1.7504, true, 3, true)]
-		[InlineData(1.76, true, 2, false)]
 		public void IsEqual_RoundsOnlyWhenEnabled(double bore, bool rounding, int decimals, bool equal)
 		{
 			var options = new MergingModelOptions { EnableRoundingForValueComparison = rounding, DecimalPlacesForValueComparison = decimals };

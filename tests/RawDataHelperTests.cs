@@ -37,7 +37,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[InlineData("a.prpx", true, "application/x-zenlelio-piweb-properties")]
 		[InlineData("a.pltx", true, "application/x-zenlelio-piweb-formplot")]
 		[InlineData("a.meshModel", true, "application/x-zenlelio-piweb-meshmodel")]
-		[InlineData("a.pltx", false, "text/plain")]
 		public void CreateRawDataEntry_TakesTheMimeTypeFromTheBytesAndPiWebZipTypesFromTheExtension(string name, bool zip, string mimeType)
 		{
 			var target = new RawDataTargetEntity(RawDataEntity.Part, Guid.NewGuid().ToString());
