@@ -79,8 +79,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Server
 
 		public InterfaceVersionRange GetInterfaceInformation()
 		{
-			var version = GetType().Assembly.GetName().Version;
-			return new InterfaceVersionRange { SupportedVersions = new[] { new Version(version.Major, version.Minor) } };
+			return new InterfaceVersionRange();
 		}
 
 		public Configuration GetConfiguration()

@@ -36,10 +36,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 
 		public T this[int index] => _List[index];
 
-		public bool Contains(T item) => _List.Contains(item);
-
-		public int IndexOf(T item) => _List.IndexOf(item);
-
 		public IEnumerator<T> GetEnumerator() => _List.GetEnumerator();
 
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

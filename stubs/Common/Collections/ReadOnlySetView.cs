@@ -17,10 +17,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.Collections
 
 		public int Count => _Set.Count;
 
-		public bool Contains(T item) => _Set.Contains(item);
-
-		public bool SetEquals(IEnumerable<T> other) => _Set.SetEquals(other);
-
 		public IEnumerator<T> GetEnumerator() => _Set.GetEnumerator();
 
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -6,18 +6,6 @@ namespace Zenlelio.WELVIREL.PiWeb.Common.ProgressNotification
 	/// <summary>Reports what a long operation is doing (a stack of messages) and how far it got (nested scopes of steps).</summary>
 	public interface INotifier
 	{
-		/// <summary>The innermost message, of this notifier or else of the notifiers it is attached to.</summary>
-		string Message { get; }
-
-		/// <summary>The progress between 0 and 1.</summary>
-		double Progress { get; }
-
-		/// <summary>The last error reported.</summary>
-		Exception LastError { get; }
-
-		/// <summary>Raised when the message, the progress or the error changed, here or in an attached notifier.</summary>
-		event EventHandler Changed;
-
 		/// <summary>Shows the message until the returned object is disposed.</summary>
 		IDisposable PushMessage(string message);
 

@@ -9,13 +9,10 @@ namespace Zenlelio.WELVIREL.PiWeb.Serialization.Xml
 	{
 		private readonly byte[] _Data;
 
-		public SerializedRawDataEntry(string name, byte[] data)
+		public SerializedRawDataEntry(byte[] data)
 		{
-			Name = name;
 			_Data = data ?? throw new ArgumentNullException(nameof(data));
 		}
-
-		public string Name { get; }
 
 		/// <summary>A read-only stream over the bytes.</summary>
 		public Stream GetSerializedObjectStream()

@@ -99,7 +99,7 @@ namespace Zenlelio.WELVIREL.PiWeb.Serialization.Xml
 				}
 			}
 
-			return new SerializedRawDataEntry(element.GetAttribute(Serializer.RawDataNameAttributeName), bytes);
+			return new SerializedRawDataEntry(bytes);
 		}
 
 		public T ReadRawData<T>(Func<SerializedRawDataEntry, T> read)

@@ -7,12 +7,5 @@ namespace Zenlelio.WELVIREL.PiWeb.Api.Common.Data
 	[Serializable]
 	public class InterfaceVersionRange
 	{
-		private Version[] _SupportedVersions = new Version[0];
-
-		public Version[] SupportedVersions
-		{
-			get => _SupportedVersions;
-			set => _SupportedVersions = value ?? new Version[0];
-		}
 	}
 }
