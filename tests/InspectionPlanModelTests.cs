@@ -460,6 +460,54 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		}
 
 		[Fact]
+		public void Deserialize_OfAnAttributeTableWithAForeignType_LeavesTheTableOut()
+		{
+			var model = Connected(Seed("mem://ipm-save-foreign", VersioningType.None, Plan()));
+			var document = new System.Xml.XmlDocument();
+			document.Load(Save(model));
+			var data = document.SelectSingleNode("//Attributes/SerializedRawData");
+			var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+			var table = (object[])formatter.Deserialize(new MemoryStream(Convert.FromBase64String(data.InnerText)));
+			table[Array.IndexOf(table, "P-1")] = new Version(1, 2);
+			var tampered = new MemoryStream();
+			formatter.Serialize(tampered, table);
+			data.InnerText = Convert.ToBase64String(tampered.ToArray());
+			var stream = new MemoryStream();
+			document.Save(stream);
+			stream.Position = 0;
+
+			var loaded = Load(stream);
+
+			Assert.Equal("", loaded[P("Engine")].GetString(PartNumber));
+		}
+
+		[Fact]
+		public void Cache_ReadsWaitWhileAnotherThreadHoldsTheLock()
+		{
+			var cache = new InspectionPlanModelCache<InspectionPlanModelItem>();
+			var reads = new Func<object>[] { () => cache[Guid.Empty], () => cache[P("Engine")], () => cache.TryGetValue(Guid.Empty, out _), () => cache.TryGetValue(P("Engine"), out _), () => cache.IsNonExistingUuid(Guid.Empty) };
+			System.Threading.Tasks.Task<object>[] tasks;
+			lock (cache.Lock)
+			{
+				tasks = reads.Select(System.Threading.Tasks.Task.Run).ToArray();
+				Assert.Equal(-1, System.Threading.Tasks.Task.WaitAny(tasks, 300));
+			}
+
+			Assert.True(System.Threading.Tasks.Task.WaitAll(tasks, 5000));
+		}
+
+		[Fact]
+		public void ModelItem_DrawingTarget_FollowsAChangeOfItsCoordinates()
+		{
+			var item = new InspectionPlanModelItem(new InspectionPlanModel(Factory), P("Engine/#Bore")) { [2812] = 1.0, [2813] = 2.0 };
+			Assert.Equal(new System.Windows.Point(1, 2), item.GetDrawingTarget());
+
+			item[2812] = 5.0;
+
+			Assert.Equal(new System.Windows.Point(5, 2), item.GetDrawingTarget());
+		}
+
+		[Fact]
 		public void Initialize_WithPartlyMissingParents_AddsThemWhereTheyBelong()
 		{
 			var plan = new[] { Entity("Engine", new Attribute(PartNumber, "P-1")), Entity("Engine/Block/Sub/#Deck"), Entity("Axle/#Pin") };

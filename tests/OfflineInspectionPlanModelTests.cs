@@ -114,7 +114,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			model.Remove(P("B/#Hole"));
 			Assert.Null(model[P("B/#Hole/#Hole.X")]);
 			Assert.Equal(InspectionPlanEntityChildrenState.HasNoChildren, model.HasChildren(P("B")));
-			Assert.Equal(new[] { P("A"), P("A"), P("B") }, changed);
+			Assert.Equal(new[] { P("A"), P("A"), P("B"), P("B") }, changed);
 
 			model.Clear();
 			Assert.Null(model[P("A")]);

@@ -130,6 +130,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 			Assert.True(read.GlobalToleranceLimitsConfiguration.WarningLimits.AutoLimit);
 			Assert.NotNull(read.StatisticsConfiguration);
 			Assert.Equal(json, JsonConvert.SerializeObject(read));
+			var newer = JsonConvert.DeserializeObject<PiWebSettings>("{\"Newer\":{\"Limits\":[1]}," + json.Substring(1));
+			Assert.True(newer.GlobalToleranceLimitsConfiguration.WarningLimits.AutoLimit);
 		}
 
 		[Theory]

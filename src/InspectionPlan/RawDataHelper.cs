@@ -82,7 +82,10 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 			}
 
 			if (!File.Exists(monitorFileName))
+			{
+				directoryInfo.Delete(true);
 				return;
+			}
 
 			foreach (var rawData in rawDatas)
 			{
@@ -91,7 +94,10 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 			}
 
 			if (!directoryInfo.GetFiles("*", SearchOption.AllDirectories).Any())
+			{
+				directoryInfo.Delete(true);
 				return;
+			}
 
 			var startInfo = new ProcessStartInfo
 			{
@@ -299,7 +305,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 					break;
 
 				case ModelFileFormat.pdf:
-					if (!filename.EndsWith(".pdf"))
+					if (!filename.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase))
 						break;
 					return CreateRawDataEntry(Path.GetFileName(filename), entity, File.ReadAllBytes(filename));
 

@@ -1546,6 +1546,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 
 							((InspectionPlanModelItem)parent).ChildrenFetched = true;
 							incompleteItemparentPaths.Remove(parent.Path);
+							parent = parent.Parent;
 						}
 					} else {
 						if (child.ChildCount > 0) {
@@ -1613,7 +1614,13 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 					case "Zenlelio.WELVIREL.PiWeb.InspectionPlan.InspectionPlanModel+InspectionPlanSerializationAttribute":
 						return typeof(InspectionPlanSerializationAttribute);
 					default:
-						return null;
+						// DBNull.Value, the table's first entry, comes as a UnitySerializationHolder
+						var type = Type.GetType(typeName);
+						if (type != null && (type.IsPrimitive || type == typeof(string) || type == typeof(DateTime) || typeName == "System.UnitySerializationHolder")) {
+							return type;
+						}
+
+						throw new SerializationException("The attribute table holds the unexpected type " + typeName + ".");
 				}
 			}
 		}

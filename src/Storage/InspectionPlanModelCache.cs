@@ -26,8 +26,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		{
 			get
 			{
-				_ModelItemsByUuid.TryGetValue( uuid, out var result );
-				return result;
+				lock ( Lock )
+				{
+					_ModelItemsByUuid.TryGetValue( uuid, out var result );
+					return result;
+				}
 			}
 		}
 
@@ -35,8 +38,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		{
 			get
 			{
-				_ModelItemsByPath.TryGetValue( path, out var result );
-				return result;
+				lock ( Lock )
+				{
+					_ModelItemsByPath.TryGetValue( path, out var result );
+					return result;
+				}
 			}
 		}
 
@@ -144,7 +150,10 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		/// <returns> true, if the uuid is non existing object, false otherwise </returns>
 		public bool IsNonExistingUuid( Guid uuid )
 		{
-			return _NonExistingUuids.Contains( uuid );
+			lock ( Lock )
+			{
+				return _NonExistingUuids.Contains( uuid );
+			}
 		}
 
 		private static void CheckCacheConsistency( string methodName, int modelItemsByPathCount, int modelItemsByUuidCount )
@@ -160,12 +169,18 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		public bool TryGetValue( Guid uuid, out T result )
 		{
-			return _ModelItemsByUuid.TryGetValue( uuid, out result );
+			lock ( Lock )
+			{
+				return _ModelItemsByUuid.TryGetValue( uuid, out result );
+			}
 		}
 
 		public bool TryGetValue( PathInformation path, out T result )
 		{
-			return _ModelItemsByPath.TryGetValue( path, out result );
+			lock ( Lock )
+			{
+				return _ModelItemsByPath.TryGetValue( path, out result );
+			}
 		}
 
 		#region IEnumerable<T> Members

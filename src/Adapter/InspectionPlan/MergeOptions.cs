@@ -52,6 +52,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
       AttributeFallbackValues = new List<AttributeFallbackValue>();
       EnableRoundingForValueComparison = false;
       DecimalPlacesForValueComparison = 3;
+      PreventRootUpdates = false;
     }
 
     /// <summary>

@@ -110,7 +110,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			if (parentPath.IsRoot) return InspectionPlanEntityChildrenState.HasChildren;
 
 			var hasChildren = BaseModel.HasChildren(parentPath);
-			if (ShowPartsOnly && hasChildren == InspectionPlanEntityChildrenState.HasNoChildren)
+			if (ShowPartsOnly && hasChildren == InspectionPlanEntityChildrenState.HasChildren)
 			{
 				var entity = BaseModel[parentPath];
 				if (entity != null && entity.Type == InspectionPlanEntity.Measurement)
@@ -212,7 +212,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 					
 				}
 
-				_PartVisibility = lastCache.Where(i => allParts.Contains(i.Key)).ToDictionary(i => i.Key, i => i.Value);
+				foreach (var entry in lastCache.Where(i => !allParts.Contains(i.Key))) _PartVisibility.Remove(entry.Key);
 			}
 		}
 

@@ -53,7 +53,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			set
 			{
 				_Comparer = value;
-				_ParentChildTable = null;
+				lock (_ParentChildTableLock) _ParentChildTable = null;
 			}
 		}
 
@@ -77,19 +77,19 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		public void Add(SimpleInspectionPlanEntity entity)
 		{
 			_Cache.Add(entity);
-			_ParentChildTable = null;
+			lock (_ParentChildTableLock) _ParentChildTable = null;
 		}
 
 		public void RefillCache(IEnumerable<SimpleInspectionPlanEntity> entities)
 		{
 			_Cache.RefillWithRange(entities);
-			_ParentChildTable = null;
+			lock (_ParentChildTableLock) _ParentChildTable = null;
 		}
 
 		public void Remove(PathInformation path)
 		{
 			_Cache.Remove(path);
-			_ParentChildTable = null;
+			lock (_ParentChildTableLock) _ParentChildTable = null;
 		}
 
 		public void Rename(PathInformation path, string newName)
@@ -123,13 +123,13 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				_Cache.Add(new SimpleInspectionPlanEntity(entity, newPath));
 			}
 
-			_ParentChildTable = null;
+			lock (_ParentChildTableLock) _ParentChildTable = null;
 		}
 
 		public void Clear()
 		{
 			_Cache.Clear();
-			_ParentChildTable = null;
+			lock (_ParentChildTableLock) _ParentChildTable = null;
 		}
 
 		public IInspectionPlanEntity[] GetChildren(PathInformation parentPath, Func<IInspectionPlanEntity, bool> filter = null)

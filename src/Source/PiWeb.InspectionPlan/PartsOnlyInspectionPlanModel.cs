@@ -189,6 +189,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		{
 			_Connection = null;
 			_IsConnected = false;
+			_Cache.Clear();
+			RaiseConnectionStateChanged();
 			RaiseChanged();
 		}
 

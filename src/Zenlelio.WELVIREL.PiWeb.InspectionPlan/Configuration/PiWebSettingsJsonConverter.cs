@@ -45,6 +45,9 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration
 						reader.Read();
 						globalToleranceLimitsConfiguration = serializer.Deserialize<ToleranceLimitsConfiguration>(reader);
 						break;
+					default:
+						reader.Skip();
+						break;
 				}
 			}
 			return new PiWebSettings(statisticsConfiguration, customToleranceLimitsConfiguration, globalToleranceLimitsConfiguration);

@@ -34,7 +34,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration.Location
 
 		public void Dispose()
 		{
-			_QualityDatabase?.Value.Dispose();
+			if (_QualityDatabase?.IsValueCreated == true) _QualityDatabase.Value.Dispose();
 			_QualityDatabase = null;
 		}
 	}

@@ -99,8 +99,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				}
 				if (Mode == CompareMode.CharacteristicNumber)
 				{
-					string s1 = e1.GetString(WellKnownEntityAttributes.Characteristic.CharacteristicNumber);
-					string s2 = e2.GetString(WellKnownEntityAttributes.Characteristic.CharacteristicNumber);
+					string s1 = e1.GetString(WellKnownEntityAttributes.Characteristic.CharacteristicNumber) ?? "";
+					string s2 = e2.GetString(WellKnownEntityAttributes.Characteristic.CharacteristicNumber) ?? "";
 					if (s1 != s2)
 					{
 						return CompareCharacteristicNumbers(s1, s2);
@@ -216,8 +216,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				return ComparePaths(e1.Path, e2.Path);
 			}
 
-			string s1 = e1.GetString(WellKnownEntityAttributes.Part.PartNumber);
-			string s2 = e2.GetString(WellKnownEntityAttributes.Part.PartNumber);
+			string s1 = e1.GetString(WellKnownEntityAttributes.Part.PartNumber) ?? "";
+			string s2 = e2.GetString(WellKnownEntityAttributes.Part.PartNumber) ?? "";
 
 			if (s1 == s2)
 			{

@@ -471,7 +471,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
                 foreach (var child in GetChildren(path, false))
                 {
                     if (child.Path.Name.StartsWith(path.Name))
-                        _Cache.Rename(child.Path, child.Path.Name.Replace(path.Name, newName));
+                        _Cache.Rename(child.Path, newName + child.Path.Name.Substring(path.Name.Length));
                 }
             }
 
@@ -488,7 +488,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
         {
             if (path == null) return;
             _Cache.Move(path, target);
-            RaiseItemsChanged(new PathEventArgs(path.ParentPath));
+            RaiseItemsChanged(new PathEventArgs(new[] { path.ParentPath, target }));
         }
 
         /// <summary>

@@ -251,7 +251,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		{
 			if (condition != null && condition.SpecialOperation == SpecialOperation.None && condition.Operation == Operation.Like)
 			{
-				condition.Value = condition.Value.Replace('%', '*').Replace('_', '?');
+				condition.Value = condition.Value?.Replace('%', '*').Replace('_', '?');
 			}
 		}
 
@@ -284,12 +284,16 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 							{
 								newCondition.Append(valueDouble.ToString(CultureInfo.InvariantCulture));
 							}
+							else
+								newCondition.Append(valuePart);
 							break;
 						case FieldType.Int:
 							if (int.TryParse(valuePart, NumberStyles.Integer, CultureInfo.CurrentCulture, out var valueInt))
 							{
 								newCondition.Append(valueInt.ToString(CultureInfo.InvariantCulture));
 							}
+							else
+								newCondition.Append(valuePart);
 							break;
 					}
 				}

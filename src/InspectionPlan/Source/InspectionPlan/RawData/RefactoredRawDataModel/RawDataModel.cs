@@ -252,7 +252,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
                 {
                     foreach (var info in dict[rawData.Target.Uuid])
                     {
-                        if (info.FileName == rawData.FileName)
+                        if (string.Equals(info.FileName, rawData.FileName, StringComparison.OrdinalIgnoreCase))
                         {
                             doUpload = info.MD5 != rawData.MD5 || info.MD5 == Guid.Empty;
                             rawData.Key = info.Key;

@@ -446,6 +446,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		{
 			this._CachedCadDirection = null;
 			this._CachedCadLocation = null;
+			this._CachedDrawingTarget = null;
 		}
 
 		/// <summary>
