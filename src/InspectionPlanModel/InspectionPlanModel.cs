@@ -195,7 +195,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 				paths2Fetch.Add(rootPath);
 			}
 
-			var fetchedPaths = new HashSet<PathInformation>();
 			using (Notifier.PushScope(100, 0, paths2Fetch.Count)) {
 				foreach (var path in paths2Fetch) {
 					if (e.Cancel) {
@@ -213,7 +212,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 					}
 
 					Notifier.SetProgress();
-					fetchedPaths.Add(path);
 				}
 			}
 		}
@@ -365,26 +363,26 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 				return;
 			}
 
-			var parts = paths
+			var modelItems = paths
 						.Select(path => GetModelItem(path, AutoFetch))
 						.FilterNull()
 						.ToDictionary(k => k.Path);
 
-			if (parts.Count <= 0) return;
+			if (modelItems.Count <= 0) return;
 
 			var sw = Stopwatch.StartNew();
 			using (Notifier.PushMessage(ResourceHelper.Get(typeof(InspectionPlanModel), "FetchingAttributes"))) {
-				var lowNodeCount = parts.Count < 200;
+				var lowNodeCount = modelItems.Count < 200;
 				var inspectionPlanItemList = new List<InspectionPlanBase>();
 				Dictionary<ushort, LruCache<object, AttributeValue>> attributeCache;
 
 				if (lowNodeCount) {
 					// another Uuid is grouped and sent to the DataService in one request.
-					var queryUuids = parts.Values
+					var queryUuids = modelItems.Values
 										  .Where(InspectionPlanEntityExtensions.IsPart)
 										  .Select(i => i.Uuid)
 										  .ToArray();
-					var queryCharUuids = parts.Values
+					var queryCharUuids = modelItems.Values
 											  .Where(InspectionPlanEntityExtensions.IsCharacteristic)
 											  .Select(i => i.Uuid)
 											  .ToArray();
@@ -395,10 +393,10 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 																   .GetAwaiter()
 																   .GetResult());
 				} else {
-					var roots = PathInformationExtension.FindParentParts(parts.Keys);
+					var roots = PathInformationExtension.FindParentParts(modelItems.Keys);
 					foreach (var root in roots) {
 						inspectionPlanItemList.AddRange(DatabaseService.DataServiceRest.GetCharacteristics(root, ushort.MaxValue, null, true).GetAwaiter().GetResult());
-						if (!parts.ContainsKey(root))
+						if (!modelItems.ContainsKey(root))
 							continue;
 						inspectionPlanItemList.AddRange(DatabaseService.DataServiceRest.GetParts(root, depth: 0, useHistory: true).GetAwaiter().GetResult());
 					}
@@ -406,11 +404,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 
 				attributeCache = new Dictionary<ushort, LruCache<object, AttributeValue>>();
 
-				foreach (var qdbPart in inspectionPlanItemList)
-					if (parts.TryGetValue(qdbPart.Path, out var modelPart))
-						InitializeModelItem(modelPart, qdbPart, attributeCache);
+				foreach (var qdbItem in inspectionPlanItemList)
+					if (modelItems.TryGetValue(qdbItem.Path, out var modelItem))
+						InitializeModelItem(modelItem, qdbItem, attributeCache);
 
-				Log.DebugFormat($"Fetched history for {parts.Count} items in {sw.ElapsedMilliseconds} ms.");
+				Log.DebugFormat($"Fetched history for {modelItems.Count} items in {sw.ElapsedMilliseconds} ms.");
 			}
 		}
 
@@ -906,12 +904,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 
 				// for checkup if a path still exists in inspection plan
 				var updatedPaths = new HashSet<PathInformation>();
-				var updatedItems = new HashSet<InspectionPlanModelItem>();
 				foreach (var child in sortedPlan) {
-					var cpp = child.Path.ParentPath;
-					var parentItem = GetModelItem(cpp, false);
-					if (parentItem == null && !cpp.IsRoot) {
-						Log.ErrorFormat($"Missing parent part '{cpp}' when adding item '{child.Path}' - this should not happen under normal conditions!");
+					var parentPath = child.Path.ParentPath;
+					var parentItem = GetModelItem(parentPath, false);
+					if (parentItem == null && !parentPath.IsRoot) {
+						Log.ErrorFormat($"Missing parent part '{parentPath}' when adding item '{child.Path}' - this should not happen under normal conditions!");
 					}
 
 					if (parentItem != null) {
@@ -932,8 +929,6 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 						if (child.Path.Count < depth && child is InspectionPlanPart part) {
 							item.CharChangeDate = part.CharChangeDate;
 						}
-
-						updatedItems.Add(parentItem);
 					}
 
 					updatedPaths.Add(child.Path);
@@ -1074,10 +1069,10 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 
 		private void AddInspectionPlanCollection(IEnumerable<InspectionPlanBase> inspectionPlan) {
 			var attributeCache = new Dictionary<ushort, LruCache<object, AttributeValue>>();
-			foreach (var plan in inspectionPlan.OrderBy(plan => plan.Path,
-			                                            new PathDepthComparer())) {
-				if (!plan.Path.IsRoot) {
-					var parentPath = plan.Path.ParentPath;
+			foreach (var qdbItem in inspectionPlan.OrderBy(qdbItem => qdbItem.Path,
+			                                               new PathDepthComparer())) {
+				if (!qdbItem.Path.IsRoot) {
+					var parentPath = qdbItem.Path.ParentPath;
 					var parentItem = GetModelItem(parentPath, false);
 
 					if (parentItem == null) {
@@ -1098,12 +1093,12 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 						}
 					}
 
-					if (parentItem != null && !parentItem.ContainsChild(plan.Path.TypedName)) {
-						var item = new InspectionPlanModelItem(this, plan.Path)
+					if (parentItem != null && !parentItem.ContainsChild(qdbItem.Path.TypedName)) {
+						var item = new InspectionPlanModelItem(this, qdbItem.Path)
 						           {
 						           	ChildrenFetched = true
 						           };
-						InitializeModelItem(item, plan, attributeCache);
+						InitializeModelItem(item, qdbItem, attributeCache);
 						parentItem.AddChild(item);
 					}
 				}
@@ -1190,10 +1185,10 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 		}
 
 		private void ApplyHistory(InspectionPlanBase qdbItem, Dictionary<ushort, LruCache<object, AttributeValue>> attributeCache) {
-			var inspectionPlanBases = (qdbItem as InspectionPlanCharacteristic)?.History ??
-									  (qdbItem as InspectionPlanPart)?.History;
+			var history = (qdbItem as InspectionPlanCharacteristic)?.History ??
+						  (qdbItem as InspectionPlanPart)?.History;
 
-			if (inspectionPlanBases is {} history) {
+			if (history != null) {
 				var historyList = new List<InspectionPlanModelItem>(history.Length);
 
 				foreach (var historyItem in history) {
@@ -1231,8 +1226,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 					continue;
 				if (pathsToKeep.Any(p => p.IsBelow(currentChild.Path))) {
 					// Remove children below paths to keep
-					var descentPaths = RemoveDescendants(currentChild, pathsToKeep);
-					pathsChanged.UnionWith(descentPaths);
+					var descendantPaths = RemoveDescendants(currentChild, pathsToKeep);
+					pathsChanged.UnionWith(descendantPaths);
 				} else if (currentChild.ChildCount > 0) {
 					// Remove children completely
 					currentChild.ClearChildren();
@@ -1464,12 +1459,12 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 
 							attributeTable = new KeyValuePair<object, List<AttributeValue>>[serializableAttributeTable.Length];
 							for (var i = 0; i < serializableAttributeTable.Length; i++) {
-								var obj = serializableAttributeTable[i];
-								if (obj is InspectionPlanSerializationCatalogEntry entry) {
-									obj = entry.ToCatalogEntry();
+								var value = serializableAttributeTable[i];
+								if (value is InspectionPlanSerializationCatalogEntry entry) {
+									value = entry.ToCatalogEntry();
 								}
 
-								attributeTable[i] = new KeyValuePair<object, List<AttributeValue>>(obj, new List<AttributeValue>());
+								attributeTable[i] = new KeyValuePair<object, List<AttributeValue>>(value, new List<AttributeValue>());
 							}
 						} catch (Exception ex) {
 							Log.Error("Could not deserialize raw data for the inspection plan:\r\n" + ex.Message, ex);
@@ -1531,40 +1526,40 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 		}
 
 		private bool CheckForInvalidChildrenFetchState() {
-			var refetchId = false;
-			var incompleteItemparentPaths = new HashSet<PathInformation>();
+			var refetchTree = false;
+			var incompleteItemParentPaths = new HashSet<PathInformation>();
 
 			foreach (InspectionPlanModelItem child in
-				EnumerateDescendants(Connection?.RootPart ?? PathInformation.Root, EnumerationMode.AllBreadthFirst, false).Cast<InspectionPlanModelItem>()) {
+				EnumerateDescendants(Connection?.RootPart ?? PathInformation.Root, EnumerationMode.AllBreadthFirst, false)) {
 				if (child.Type == InspectionPlanEntity.Part) {
 					if (child.ChildrenFetched) {
 						var parent = child.Parent;
 						while (parent != null && parent.Path.Count > (Connection?.RootPart ?? PathInformation.Root).Count) {
-							if (!incompleteItemparentPaths.Contains(parent.Path)) {
+							if (!incompleteItemParentPaths.Contains(parent.Path)) {
 								break;
 							}
 
 							((InspectionPlanModelItem)parent).ChildrenFetched = true;
-							incompleteItemparentPaths.Remove(parent.Path);
+							incompleteItemParentPaths.Remove(parent.Path);
 							parent = parent.Parent;
 						}
 					} else {
 						if (child.ChildCount > 0) {
-							incompleteItemparentPaths.Add(child.Path);
+							incompleteItemParentPaths.Add(child.Path);
 						}
 					}
 				}
 			}
 
-			foreach (var parentPath in incompleteItemparentPaths) {
+			foreach (var parentPath in incompleteItemParentPaths) {
 				var parentItem = GetModelItem(parentPath, false);
 				if (parentItem != null) {
 					parentItem.ClearChildren();
-					refetchId = true;
+					refetchTree = true;
 				}
 			}
 
-			return refetchId;
+			return refetchTree;
 		}
 
 		// Refetch the full model if there are collisions which could happen through insufficient serialization/deserialization in previous versions

@@ -102,13 +102,13 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		{
 			lock ( Lock )
 			{
-				if ( path == null || !_ModelItemsByPath.TryGetValue( path, out T giveMeGoodTypeName ) )
+				if ( path == null || !_ModelItemsByPath.TryGetValue( path, out T removedItem ) )
 				{
 					return 0;
 				}
 
 				_ModelItemsByPath.Remove( path );
-				_ModelItemsByUuid.Remove( giveMeGoodTypeName.Uuid );
+				_ModelItemsByUuid.Remove( removedItem.Uuid );
 
 				int deleteCount = 1;
 				foreach ( var entry in _ModelItemsByPath.Where( e => e.Key.IsBelow( path ) ).ToArray() )

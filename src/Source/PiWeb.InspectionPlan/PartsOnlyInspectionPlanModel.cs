@@ -143,13 +143,13 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 					PathInformation rootPath = _Connection.RootPart ?? PathInformation.Root;
 
-					foreach (InspectionPlanPart inspectionPlanBase in inspectionPlanParts)
+					foreach (InspectionPlanPart inspectionPlanPart in inspectionPlanParts)
 					{
-						if (inspectionPlanBase.Path.IsBelow(rootPath) || rootPath.IsBelow(inspectionPlanBase.Path))
+						if (inspectionPlanPart.Path.IsBelow(rootPath) || rootPath.IsBelow(inspectionPlanPart.Path))
 						{
-							inspectionPlanEntities.Add(inspectionPlanBase.Path, inspectionPlanEntities.TryGetValue(inspectionPlanBase.Path.ParentPath, out SimpleInspectionPlanEntity parent)
-								? inspectionPlanBase.ToSimpleInspectionPlanEntity(_Configuration, _Catalogs, parent)
-								: inspectionPlanBase.ToSimpleInspectionPlanEntity(_Configuration, _Catalogs));
+							inspectionPlanEntities.Add(inspectionPlanPart.Path, inspectionPlanEntities.TryGetValue(inspectionPlanPart.Path.ParentPath, out SimpleInspectionPlanEntity parent)
+								? inspectionPlanPart.ToSimpleInspectionPlanEntity(_Configuration, _Catalogs, parent)
+								: inspectionPlanPart.ToSimpleInspectionPlanEntity(_Configuration, _Catalogs));
 						}
 					}
 
