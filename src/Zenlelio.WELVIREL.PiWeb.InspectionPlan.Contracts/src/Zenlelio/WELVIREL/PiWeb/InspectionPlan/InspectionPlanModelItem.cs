@@ -1072,30 +1072,30 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 						break;
 
 					case "Attributes":
-						var definition = inspectionPlanModelItem.Type == InspectionPlanEntity.Part ? model.Configuration.PartAttributes : model.Configuration.CharacteristicAttributes;
-						var indices = GetAttributeIndices(node.ReadStringElement(), definition.Length);
+						var definitions = inspectionPlanModelItem.Type == InspectionPlanEntity.Part ? model.Configuration.PartAttributes : model.Configuration.CharacteristicAttributes;
+						var indices = GetAttributeIndices(node.ReadStringElement(), definitions.Length);
 
 						if (!indices.IsNullOrEmpty())
 						{
 							var index = 0;
-							var array = new List<AttributeValue>(definition.Length);
+							var attributeValues = new List<AttributeValue>(definitions.Length);
 							foreach (var i in indices)
 							{
-								var key = definition[index++].Key;
+								var key = definitions[index++].Key;
 								if (i > 0 && i < items.Length && items[i].Key != null)
 								{
-									var arr = items[i].Value;
-									if (!FindInternedAttributeValue(arr, key, out var internedValue))
+									var internedValues = items[i].Value;
+									if (!FindInternedAttributeValue(internedValues, key, out var internedValue))
 									{
 										internedValue = new AttributeValue(key, items[i].Key);
-										arr.Add(internedValue);
+										internedValues.Add(internedValue);
 									}
 
-									array.Add(internedValue);
+									attributeValues.Add(internedValue);
 								}
 							}
 
-							inspectionPlanModelItem._Attributes = array.ToArray();
+							inspectionPlanModelItem._Attributes = attributeValues.ToArray();
 						}
 						else
 						{
@@ -1167,17 +1167,17 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		private static int[] GetAttributeIndices(string text, int attributeCount)
 		{
-			var ret = new int[attributeCount];
+			var indices = new int[attributeCount];
 			if (!string.IsNullOrEmpty(text))
 			{
-				var c = 0;
+				var position = 0;
 				var value = 0;
 
 				foreach (var ch in text)
 				{
 					if (ch == ' ')
 					{
-						ret[c++] = value;
+						indices[position++] = value;
 						value = 0;
 					}
 					else
@@ -1185,10 +1185,10 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 						value = value * 10 + ch - BaseDigit;
 					}
 				}
-				ret[c] = value;
+				indices[position] = value;
 			}
 
-			return ret;
+			return indices;
 		}
 	#endregion
 	#region ToPiCadLocation
