@@ -840,7 +840,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan {
 					var item = GetModelItem(partPath, false);
 					// check for invalidation of children due to reading/ chaning of history node/timestamp/properties
 					if (item != null && item.ChildrenFetched) {
-						item.ClearChildren(); // this errases grand- and - grand-children !
+						item.ClearChildren(); // this erases grand- and - grand-children !
 						_Cache.Remove(partPath); // for this kind of child deletion we don't need to especially update _Cache for grand+ grand children 
 					}
 

@@ -503,19 +503,19 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		private static async Task UpdateCatalogValuesAsync( IAbstractInspectionPlanModel model, IQualityDatabaseFactory factory, CatalogCollection importedCatalogs )
 		{
 			var qualityDatabase = factory.CreateQualityDatabase( model.Connection, LoginRequestHandlerFactory.CreateWithoutContext() );
-			var previousCatalogs = model.Catalogs.ToDictionary( cat => ( (SimpleCatalog) cat ).Uuid );
+			var previousCatalogs = model.Catalogs.ToDictionary( cat => cat.Uuid );
 
 			bool updateCatalogs = false;
 
 			foreach( var newCat in importedCatalogs )
 			{
 				Catalog oldCat;
-				if( previousCatalogs.ContainsKey( ( (SimpleCatalog) newCat ).Uuid ) )
+				if( previousCatalogs.ContainsKey( newCat.Uuid ) )
 				{
-					oldCat = previousCatalogs[( (SimpleCatalog) newCat ).Uuid];
+					oldCat = previousCatalogs[newCat.Uuid];
 					var newEntries = newCat.CatalogEntries.Where( e => oldCat[e.Key] == null ).Where( e =>
 						e.Attributes.Length > 0 &&
-						e.Attributes.Any( a => !string.IsNullOrWhiteSpace( a.Value ) )   // emtpy values are optional in the Header and we do not want to add empty catalogs valzues
+						e.Attributes.Any( a => !string.IsNullOrWhiteSpace( a.Value ) )   // empty values are optional in the Header and we do not want to add empty catalogs values
 					).ToArray();
 
 					var changedEntries = newCat.CatalogEntries.Where( e => oldCat[e.Key] != null )
@@ -523,7 +523,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 					if( newEntries.Length > 0 )
 					{
-						await qualityDatabase.DataServiceRest.CreateCatalogEntries( ( (SimpleCatalog) newCat ).Uuid, newEntries );
+						await qualityDatabase.DataServiceRest.CreateCatalogEntries( newCat.Uuid, newEntries );
 						updateCatalogs = true;
 					}
 
@@ -531,8 +531,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 					{
 						var catToUpdate = new Catalog
 						{
-							Uuid = ( (SimpleCatalog) oldCat ).Uuid,
-							Name = ( (SimpleCatalog) oldCat ).Name,
+							Uuid = oldCat.Uuid,
+							Name = oldCat.Name,
 							ValidAttributes = oldCat.ValidAttributes,
 							CatalogEntries = changedEntries
 						};
@@ -762,7 +762,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 						// check cad location of parent part
 						if( GetFilteredOverlayEntity( overlayEntity.Path.ParentPath ) == null ) //parent part does not pass filter
 						{
-							overlayEntity = null; //this unkown char does not pass the filter
+							overlayEntity = null; //this unknown char does not pass the filter
 						}
 					}
 				}
@@ -839,8 +839,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				case double baseDoubleValue when overlayEntity.HasEntityValue( baseValue.Key ):
 					return IsEqual( baseDoubleValue, overlayEntity[baseValue.Key] );
 
-				case DateTime overlayDateTimeValue when overlayEntity.HasEntityValue( baseValue.Key ):
-					return IsEqual( overlayDateTimeValue, overlayEntity[baseValue.Key] );
+				case DateTime baseDateTimeValue when overlayEntity.HasEntityValue( baseValue.Key ):
+					return IsEqual( baseDateTimeValue, overlayEntity[baseValue.Key] );
 			}
 
 			return baseValue.Value == null && overlayEntity[baseValue.Key].Equals( string.Empty ) || Equals( baseValue.Value, overlayEntity[baseValue.Key] );
@@ -853,24 +853,24 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				return false;
 			}
 
-			var baseAttributes = new HashSet<ushort>();
-			baseAttributes.UnionWith( baseEntity.GetAllAttributes().Select( v => v.Key ) );
-			baseAttributes.UnionWith( overlayEntity.GetAllAttributes().Select( v => v.Key ) );
+			var attributeKeys = new HashSet<ushort>();
+			attributeKeys.UnionWith( baseEntity.GetAllAttributes().Select( v => v.Key ) );
+			attributeKeys.UnionWith( overlayEntity.GetAllAttributes().Select( v => v.Key ) );
 
 			//pre-sort attributes, so the not-equal-values are reported in a predictable order
-			IEnumerable<ushort> sortedAndFilteredAttributes;
+			IEnumerable<ushort> sortedAttributes;
 			if( reportNotEquals != null )
 			{
-				sortedAndFilteredAttributes = baseAttributes.OrderBy( k => k ).ToList();
+				sortedAttributes = attributeKeys.OrderBy( k => k ).ToList();
 			}
 			else
 			{
-				sortedAndFilteredAttributes = baseAttributes;
+				sortedAttributes = attributeKeys;
 			}
 
 			bool result = true;
 
-			var filteredAttributes = sortedAndFilteredAttributes.Where( k => Options.IsMergeAttribute( baseEntity, k ) );
+			var filteredAttributes = sortedAttributes.Where( k => Options.IsMergeAttribute( baseEntity, k ) );
 			foreach( var key in filteredAttributes )
 			{
 				bool isAttributeEqual = IsEqual( new AttributeValue( key, baseEntity[key] ), overlayEntity, Options.IgnoreNonExistingAttributes, pseudoChangeInManualToleranceInput );
@@ -923,14 +923,14 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			var baseEntity = GetBaseEntity( overlayEntity.GetPath() );
 			if( baseEntity != null && overlayEntity != null )
 			{
-				var baseAttributes = new HashSet<ushort>();
-				baseAttributes.UnionWith( baseEntity.GetAllAttributes().Select( v => v.Key ) );
-				baseAttributes.UnionWith( overlayEntity.GetAllAttributes().Select( v => v.Key ) );
+				var attributeKeys = new HashSet<ushort>();
+				attributeKeys.UnionWith( baseEntity.GetAllAttributes().Select( v => v.Key ) );
+				attributeKeys.UnionWith( overlayEntity.GetAllAttributes().Select( v => v.Key ) );
 
 				//pre-sort attributes, so the not-equal-values are reported in a predictable order
-				var sortedAndFilteredAttributes = baseAttributes.OrderBy( k => k ).ToList();
+				var sortedAttributes = attributeKeys.OrderBy( k => k ).ToList();
 
-				var filteredAttributes = sortedAndFilteredAttributes.Where( k => Options.IsMergeAttribute( baseEntity, k ) );
+				var filteredAttributes = sortedAttributes.Where( k => Options.IsMergeAttribute( baseEntity, k ) );
 				foreach( ushort key in filteredAttributes )
 				{
 					bool isAttributeEqual = IsEqual( new AttributeValue( key, baseEntity[key] ), overlayEntity, Options.IgnoreNonExistingAttributes, false );
@@ -1035,16 +1035,16 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				return false;
 			}
 
-			double value = rightValue - left;
+			double difference = rightValue - left;
 
 			if( !Options.EnableRoundingForValueComparison )
 			{
-				return value.IsEqualTo( 0, Tolerance );
+				return difference.IsEqualTo( 0, Tolerance );
 			}
 
 			try
 			{
-				var roundedValue = Math.Round( value, Options.DecimalPlacesForValueComparison );
+				var roundedValue = Math.Round( difference, Options.DecimalPlacesForValueComparison );
 				return roundedValue.IsEqualTo( 0, Tolerance );
 			}
 			catch( Exception ex )
@@ -1052,7 +1052,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				log4net.LogManager.GetLogger( "MergingInspectionPlanModel" ).Error(
 					$"RoundingForValueComparison failed (Value 1: {rightValue} Value 2: {left} " +
 					$"Digits: {Options.DecimalPlacesForValueComparison})", ex );
-				return value.IsEqualTo( 0, Tolerance );
+				return difference.IsEqualTo( 0, Tolerance );
 			}
 		}
 
