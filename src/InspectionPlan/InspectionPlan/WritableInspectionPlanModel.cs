@@ -379,8 +379,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
                         case InspectionPlanPart part:
                             parts.Add(part);
                             break;
-                        case InspectionPlanCharacteristic character:
-                            chars.Add(character);
+                        case InspectionPlanCharacteristic characteristic:
+                            chars.Add(characteristic);
                             break;
                     }
 

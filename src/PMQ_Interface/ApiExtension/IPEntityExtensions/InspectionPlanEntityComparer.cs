@@ -126,12 +126,12 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		static bool ParentsAreEqual(IInspectionPlanEntity e1, IInspectionPlanEntity e2)
 		{
-			InspectionPlanModelItem ip1 = e1 as InspectionPlanModelItem;
-			InspectionPlanModelItem ip2 = e2 as InspectionPlanModelItem;
+			InspectionPlanModelItem modelItem1 = e1 as InspectionPlanModelItem;
+			InspectionPlanModelItem modelItem2 = e2 as InspectionPlanModelItem;
 
-			if (ip1 != null && ip2 != null)
+			if (modelItem1 != null && modelItem2 != null)
 			{
-				return Equals(ip1.Parent, ip2.Parent);
+				return Equals(modelItem1.Parent, modelItem2.Parent);
 			}
 			return Equals(e1.Path.ParentPath, e2.Path.ParentPath);
 		}
@@ -161,15 +161,15 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				return ComparePaths(e1.Path, e2.Path);
 			}
 
-			string entityName1 = e1.GetString(WellKnownEntityAttributes.Characteristic.Category) ?? "";
-			string entityName2 = e2.GetString(WellKnownEntityAttributes.Characteristic.Category) ?? "";
+			string attributeValue1 = e1.GetString(WellKnownEntityAttributes.Characteristic.Category) ?? "";
+			string attributeValue2 = e2.GetString(WellKnownEntityAttributes.Characteristic.Category) ?? "";
 
-			if (entityName1 == entityName2)
+			if (attributeValue1 == attributeValue2)
 			{
-				entityName1 = e1.GetString(WellKnownEntityAttributes.Characteristic.FeatureLocator) ?? "";
-				entityName2 = e2.GetString(WellKnownEntityAttributes.Characteristic.FeatureLocator) ?? "";
+				attributeValue1 = e1.GetString(WellKnownEntityAttributes.Characteristic.FeatureLocator) ?? "";
+				attributeValue2 = e2.GetString(WellKnownEntityAttributes.Characteristic.FeatureLocator) ?? "";
 
-				if (entityName1 == entityName2)
+				if (attributeValue1 == attributeValue2)
 				{
 					bool e1IsXYZ = IsXYZ(e1.Path.Name);
 					bool e2IsXYZ = IsXYZ(e2.Path.Name);
@@ -185,22 +185,22 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 					return ComparePaths(e1.Path, e2.Path);
 				}
-				return entityName1.CompareTo(entityName2);
+				return attributeValue1.CompareTo(attributeValue2);
 			}
-			return entityName1.CompareTo(entityName2);
+			return attributeValue1.CompareTo(attributeValue2);
 		}
 
-		static int CompareCharacteristicNumbers(string g1, string g2)
+		static int CompareCharacteristicNumbers(string number1, string number2)
 		{
-			if (string.IsNullOrEmpty(g1))
+			if (string.IsNullOrEmpty(number1))
 			{
 				return 1;
 			}
-			if (string.IsNullOrEmpty(g2))
+			if (string.IsNullOrEmpty(number2))
 			{
 				return -1;
 			}
-			return StringLogicalComparer.Default.Compare(g1, g2);
+			return StringLogicalComparer.Default.Compare(number1, number2);
 		}
 
 		/// <summary>
@@ -272,11 +272,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			return CompareInternal(e1, e2, false);
 		}
 
-		static bool IsXYZ(string path)
+		static bool IsXYZ(string name)
 		{
-			if (path.Length == 1 || path.Length > 2 && path[path.Length - 2] == '.')
+			if (name.Length == 1 || name.Length > 2 && name[name.Length - 2] == '.')
 			{
-				char c = path[path.Length - 1];
+				char c = name[name.Length - 1];
 				return c == 'X' || c == 'Y' || c == 'Z' || c == 'x' || c == 'y' || c == 'z';
 			}
 			return false;
@@ -382,8 +382,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		public bool Deserialize(IReadableNode node)
 		{
-			var name = node.Name;
-			switch (name)
+			switch (node.Name)
 			{
 				case "CompareMode":
 					{

@@ -465,9 +465,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 				var changedLimits = LimitAlgorithms.CalculateAutoLimit(limitsConfiguration.ToleranceUsageMode, limitUsage, Tolerance.Unbounded, originalLimits, entity.GetNominal(), entity.HasNaturalLowerBorder(), entity.HasNaturalUpperBorder());
 				limitValue = selectDerivedLimitValue(changedLimits);
-				var rounded = limitValue is double ? Math.Round((double)limitValue, 15, MidpointRounding.AwayFromZero) : (double?)null;
-
-				limitValue = rounded;
+				limitValue = limitValue is double ? Math.Round((double)limitValue, 15, MidpointRounding.AwayFromZero) : (double?)null;
 			}
 
 			inspectionPlan.SetAttributeValue(entity, key, limitValue);
@@ -566,12 +564,12 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		/// <returns></returns>
 		public static string CharacteristicSpecification(this IInspectionPlanEntity entity)
 		{
-			string category = "";
+			string specification = "";
 			if (entity != null)
 			{
-				category = entity.GetString(WellKnownEntityAttributes.Characteristic.Specification);
+				specification = entity.GetString(WellKnownEntityAttributes.Characteristic.Specification);
 			}
-			return category;
+			return specification;
 		}
 
 		/// <summary>
@@ -581,12 +579,12 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		/// <returns></returns>
 		public static string GetPlotMeasurand(this IInspectionPlanEntity entity, ushort key)
 		{
-			string category = "";
+			string value = "";
 			if (entity != null)
 			{
-				category = entity.GetString(key);
+				value = entity.GetString(key);
 			}
-			return category;
+			return value;
 		}
 
 
@@ -724,14 +722,14 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		/// <returns>The type of the group</returns>
 		public static CharacteristicGroupType GetCharacteristicGroupType(this IInspectionPlanEntity entity)
 		{
-			CharacteristicGroupType characteristicType = CharacteristicGroupType.None;
+			CharacteristicGroupType groupType = CharacteristicGroupType.None;
 			var type = entity?.GetCatalogueEntry(WellKnownEntityAttributes.Characteristic.GroupType);
 			if (type != null && type.Key == 2)
 			{
-				characteristicType = CharacteristicGroupType.Logical;
+				groupType = CharacteristicGroupType.Logical;
 			}
 
-			return characteristicType;
+			return groupType;
 		}
 
 		/// <summary>

@@ -271,34 +271,34 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		{
 			if (condition != null && (condition.FieldType == FieldType.Float || condition.FieldType == FieldType.Int))
 			{
-				var newCondition = new StringBuilder();
+				var newValueBuilder = new StringBuilder();
 				foreach (var valuePart in condition.GetValidConditionValues())
 				{
-					if (newCondition.Length > 0)
-						newCondition.Append(ValueSeparatorString);
+					if (newValueBuilder.Length > 0)
+						newValueBuilder.Append(ValueSeparatorString);
 
 					switch (condition.FieldType)
 					{
 						case FieldType.Float:
 							if (double.TryParse(valuePart, NumberStyles.Float, CultureInfo.CurrentCulture, out var valueDouble))
 							{
-								newCondition.Append(valueDouble.ToString(CultureInfo.InvariantCulture));
+								newValueBuilder.Append(valueDouble.ToString(CultureInfo.InvariantCulture));
 							}
 							else
-								newCondition.Append(valuePart);
+								newValueBuilder.Append(valuePart);
 							break;
 						case FieldType.Int:
 							if (int.TryParse(valuePart, NumberStyles.Integer, CultureInfo.CurrentCulture, out var valueInt))
 							{
-								newCondition.Append(valueInt.ToString(CultureInfo.InvariantCulture));
+								newValueBuilder.Append(valueInt.ToString(CultureInfo.InvariantCulture));
 							}
 							else
-								newCondition.Append(valuePart);
+								newValueBuilder.Append(valuePart);
 							break;
 					}
 				}
 
-				condition.Value = newCondition.ToString();
+				condition.Value = newValueBuilder.ToString();
 			}
 		}
 
