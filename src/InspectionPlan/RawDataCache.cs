@@ -92,14 +92,14 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 		private IEnumerable<CacheEntry> CreateCacheEntries(IEnumerable<RawData> items)
 		{
 			var groups = items.Select(i => new { Info = i, Data = new DataEntry(i) }).GroupBy(k => k.Data, v => v.Info).ToDictionary(g => g.Key, v => v.ToArray());
-			foreach (var dataGroup in this._InternedDataEntries.Intern(groups.Keys))
+			foreach (var dataEntry in this._InternedDataEntries.Intern(groups.Keys))
 			{
-				foreach (var info in groups[dataGroup])
+				foreach (var info in groups[dataEntry])
 				{
 					yield return new CacheEntry
 					{
 						RawDataInformation = new RawDataInformation(info),
-						DataEntry = dataGroup
+						DataEntry = dataEntry
 					};
 				}
 			}

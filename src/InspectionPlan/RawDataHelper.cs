@@ -48,13 +48,13 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 				//// the data in MIBA and launching MIBA to look at it.
 				ExecuteRawDataForCadData(rawData);
 			}
-			else if ((string.Equals(rawData.FileName, "uploadlog.logx", StringComparison.OrdinalIgnoreCase) || rawData.MimeType == "application/x-zenlelio-piweb-uploadlog") &&
+			else if ((string.Equals(rawData.FileName, "uploadlog.logx", StringComparison.OrdinalIgnoreCase) || rawData.MimeType == MimeTypes.UploadLog) &&
 				TryGetLogViewerPath(out string logViewerPath))
 			{
 				ExecuteRawDataForUploadLog(rawData, logViewerPath);
 			}
 			else if (string.Equals(rawData.FileName, "formplotdata.zip", StringComparison.OrdinalIgnoreCase) ||
-				rawData.MimeType == "application/x-zenlelio-piweb-formplot")
+				rawData.MimeType == MimeTypes.Formplot)
 			{
 				ExecuteRawDataForFormPlots(rawData);
 			}
@@ -116,25 +116,25 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 				return;
 
 			var startInfo = new ProcessStartInfo();
-			var direcotryPath = CreateTempDirectory().FullName;
-			startInfo.FileName = GetTempFilePath(direcotryPath, data.FileName);
+			var directoryPath = CreateTempDirectory().FullName;
+			startInfo.FileName = GetTempFilePath(directoryPath, data.FileName);
 			startInfo.UseShellExecute = true;
 			File.WriteAllBytes(startInfo.FileName, data.Data);
 
-			string generateFilePath = Path.Combine(Application.StartupPath, "MibaGenerator.exe");
-			if (!File.Exists(generateFilePath))
+			string generatorFilePath = Path.Combine(Application.StartupPath, "MibaGenerator.exe");
+			if (!File.Exists(generatorFilePath))
 			{
-				generateFilePath = Path.Combine(Application.StartupPath, "..", "..", "..", "MibaGenerator", "bin", "Debug", "MibaGenerator.exe");
+				generatorFilePath = Path.Combine(Application.StartupPath, "..", "..", "..", "MibaGenerator", "bin", "Debug", "MibaGenerator.exe");
 			}
 
-			if (IsValidCadModel(data.FileName) && File.Exists(generateFilePath))
+			if (IsValidCadModel(data.FileName) && File.Exists(generatorFilePath))
 			{
 				startInfo.UseShellExecute = false;
 				startInfo.Arguments = $"\"{startInfo.FileName}\"";
-				startInfo.FileName = generateFilePath;
+				startInfo.FileName = generatorFilePath;
 			}
 
-			StartProcess(startInfo, direcotryPath);
+			StartProcess(startInfo, directoryPath);
 		}
 
 		private static void ExecuteRawDataForUploadLog(RawData rawData, string logViewerFilePath)
@@ -142,8 +142,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 			if (rawData == null)
 				return;
 
-			var path = CreateTempDirectory();
-			var filePath = GetTempFilePath(path.FullName, rawData.FileName);
+			var directoryInfo = CreateTempDirectory();
+			var filePath = GetTempFilePath(directoryInfo.FullName, rawData.FileName);
 
 			File.WriteAllBytes(filePath, rawData.Data);
 
@@ -151,7 +151,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 			{
 				FileName = logViewerFilePath,
 				Arguments = '"' + filePath + '"',
-			}, path.FullName);
+			}, directoryInfo.FullName);
 		}
 
 		private static void StartProcess(ProcessStartInfo startInfo, string tempDirectoryPath)
@@ -251,21 +251,21 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 			};
 
 			var extension = Path.GetExtension(filename);
-			if (!string.Equals(result.MimeType, "application/x-zip-compressed", StringComparison.Ordinal))
+			if (!string.Equals(result.MimeType, MimeTypes.Zip, StringComparison.Ordinal))
 				return result;
 
 			//// Match the extensions to get the mime type for zipped piweb raw datas
-			if (string.Equals(extension, ".prpx", StringComparison.Ordinal))
+			if (string.Equals(extension, MimeTypes.PropertiesFileExtension, StringComparison.Ordinal))
 			{
-				result.MimeType = "application/x-zenlelio-piweb-properties";
+				result.MimeType = MimeTypes.Properties;
 			}
-			else if (string.Equals(extension, ".pltx", StringComparison.Ordinal))
+			else if (string.Equals(extension, MimeTypes.FormplotFileExtension, StringComparison.Ordinal))
 			{
-				result.MimeType = "application/x-zenlelio-piweb-formplot";
+				result.MimeType = MimeTypes.Formplot;
 			}
-			else if (string.Equals(extension, ".meshModel", StringComparison.Ordinal))
+			else if (string.Equals(extension, MimeTypes.MeshModelFileExtension, StringComparison.Ordinal))
 			{
-				result.MimeType = "application/x-zenlelio-piweb-meshmodel";
+				result.MimeType = MimeTypes.MeshModel;
 			}
 
 			return result;
@@ -299,7 +299,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 					//// Use generic loader
 					var meshModel = ModelLoader.LoadModel(filename, notifier, generatePreviewImage);
 					if (meshModel != null)
-						return CreateRawDataEntry(Path.GetFileNameWithoutExtension(filename) + ".meshModel", entity, meshModel.Serialize());
+						return CreateRawDataEntry(Path.GetFileNameWithoutExtension(filename) + MimeTypes.MeshModelFileExtension, entity, meshModel.Serialize());
 					
 					Log.Warn($"Error loading cad model '{filename}'");
 					break;
@@ -343,7 +343,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.RawData
 
 		private static bool IsMeshModelFile(string filename)
 		{
-			return filename != null && filename.EndsWith(".meshModel", StringComparison.OrdinalIgnoreCase);
+			return filename != null && filename.EndsWith(MimeTypes.MeshModelFileExtension, StringComparison.OrdinalIgnoreCase);
 		}
 
 		public static bool IsImageFile(string filename)

@@ -486,11 +486,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
                     case "Attributes":
                         planEntity._EntityValues.Clear();
-                        foreach (var node1 in node.ReadNodes("Att"))
+                        foreach (var attributeNode in node.ReadNodes("Att"))
                         {
                             object val = null;
-                            var key = (ushort)node1.ReadIntegerAttribute("Key");
-                            string encodedValue = node1.ReadStringElement();
+                            var key = (ushort)attributeNode.ReadIntegerAttribute("Key");
+                            string encodedValue = attributeNode.ReadStringElement();
                             var typeKey = encodedValue[0];
                             var valueAsString = encodedValue.Substring(1);
 

@@ -37,7 +37,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
             {
                 new AttributeDefinition
                 {
-                    Key = 2021,
+                    Key = WellKnownEntityAttributes.Characteristic.Formula,
                     Description = ".formula",
                     LengthSpecified = true,
                     Length = 256,
@@ -45,31 +45,31 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
                 },
                 new AttributeDefinition
                 {
-                    Key = 2101,
+                    Key = WellKnownEntityAttributes.Characteristic.Nominal,
                     Description = ".nominal",
                     Type = AttributeType.Float
                 },
                 new AttributeDefinition
                 {
-                    Key = 2112,
+                    Key = WellKnownEntityAttributes.Characteristic.LowerTolerance,
                     Description = ".lowerTol",
                     Type = AttributeType.Float
                 },
                 new AttributeDefinition
                 {
-                    Key = 2113,
+                    Key = WellKnownEntityAttributes.Characteristic.UpperTolerance,
                     Description = ".upperTol",
                     Type = AttributeType.Float
                 },
                 new AttributeDefinition
                 {
-                    Key = 2110,
+                    Key = WellKnownEntityAttributes.Characteristic.LowerSpecificationLimit,
                     Description = ".lowerLimit",
                     Type = AttributeType.Float
                 },
                 new AttributeDefinition
                 {
-                    Key = 2111,
+                    Key = WellKnownEntityAttributes.Characteristic.UpperSpecificationLimit,
                     Description = ".upperLimit",
                     Type = AttributeType.Float
                 }

@@ -2,7 +2,7 @@
 namespace Zenlelio.WELVIREL.PiWeb.Api.DataService.Rest
 {
 	/// <summary>
-	/// The keys of attributes with a fixed meaning. The keys that src/ spells out itself are taken from there
+	/// The keys of attributes with a fixed meaning. The keys whose numbers src/ relies on keep them
 	/// (nominal 2101, limits 2110/2111, tolerances 2112/2113, formula 2021, tolerance input 2583); the others are
 	/// chosen for this stand-in so that they do not collide with those.
 	/// </summary>
