@@ -14,8 +14,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			var catalogAttributeDefinition = attributeDefinition as CatalogAttributeDefinition;
 			if (catalogAttributeDefinition != null)
 			{
-				var index = attribute.TryGetRawValue(out short parsed) ? parsed : (short)0;
-				return ParseCatalogAttributeDefinition(catalogAttributeDefinition, catalogs, index);
+				var entryKey = attribute.TryGetRawValue(out short parsed) ? parsed : (short)0;
+				return ParseCatalogAttributeDefinition(catalogAttributeDefinition, catalogs, entryKey);
 			}
 
 			var simpleAttributeDefinition = attributeDefinition as AttributeDefinition;
@@ -64,15 +64,15 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			return null;
 		}
 
-		static object ParseCatalogAttributeDefinition(CatalogAttributeDefinition catalogAttributeDefinition, CatalogCollection catalogs, short index)
+		static object ParseCatalogAttributeDefinition(CatalogAttributeDefinition catalogAttributeDefinition, CatalogCollection catalogs, short entryKey)
 		{
 			var catalog = catalogs[catalogAttributeDefinition.Catalog];
 			if (catalog == null)
 			{
-				return new CatalogEntry { Key = index };
+				return new CatalogEntry { Key = entryKey };
 			}
 
-			return catalog[index];
+			return catalog[entryKey];
 		}
 	}
 }

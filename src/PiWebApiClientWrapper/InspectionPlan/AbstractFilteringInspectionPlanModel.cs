@@ -197,22 +197,22 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				if (_PartVisibility.Count == 0) return;
 
 				var lastCache = _PartVisibility.ToArray();
-				var allParts = new HashSet<PathInformation>(_PartVisibility.Keys);
+				var partsToKeep = new HashSet<PathInformation>(_PartVisibility.Keys);
 
 				foreach (var partPath in paths.FindParentParts().Distinct())
 				{
-					allParts.RemoveWhere(p => p == partPath || p.IsBelow(partPath));
+					partsToKeep.RemoveWhere(p => p == partPath || p.IsBelow(partPath));
 
 					var currentPath = partPath.ParentPath;
 					while (!currentPath.IsRoot)
 					{
-						allParts.Remove(currentPath);
+						partsToKeep.Remove(currentPath);
 						currentPath = currentPath.ParentPath;
 					}
 					
 				}
 
-				foreach (var entry in lastCache.Where(i => !allParts.Contains(i.Key))) _PartVisibility.Remove(entry.Key);
+				foreach (var entry in lastCache.Where(i => !partsToKeep.Contains(i.Key))) _PartVisibility.Remove(entry.Key);
 			}
 		}
 
@@ -243,14 +243,14 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			if (entity == null || !IsBelowRootPart(entity)) return false;
 
 			bool isVisible;
-			bool cacheAccess;
+			bool isCached;
 
 			lock (_PartVisibility)
 			{
-				cacheAccess = _PartVisibility.TryGetValue(entity.Path, out isVisible);
+				isCached = _PartVisibility.TryGetValue(entity.Path, out isVisible);
 			}
 
-			if (entity.Type != InspectionPlanEntity.Part || !cacheAccess)
+			if (entity.Type != InspectionPlanEntity.Part || !isCached)
 			{
 				isVisible = IsVisible(entity) || (!HideFilteredItems && (entity.Type == InspectionPlanEntity.Part));
 				if (!isVisible)

@@ -107,11 +107,11 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 			Rename(path, target + path[path.Count - 1]);
 		}
 
-		private void Rename(PathInformation path, PathInformation newName)
+		private void Rename(PathInformation path, PathInformation newPath)
 		{
-			if (this[newName] != null)
+			if (this[newPath] != null)
 			{
-				throw new InvalidOperationException(string.Format("Unable to perform rename operation: An element with path {0} already exists.", newName));
+				throw new InvalidOperationException(string.Format("Unable to perform rename operation: An element with path {0} already exists.", newPath));
 			}
 
 			SimpleInspectionPlanEntity[] entitiesToMove = _Cache.Where(i => i.Path.IsBelow(path)).ToArray();
@@ -119,8 +119,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 			foreach (SimpleInspectionPlanEntity entity in entitiesToMove)
 			{
-				PathInformation newPath = newName + entity.Path.RelativeTo(path);
-				_Cache.Add(new SimpleInspectionPlanEntity(entity, newPath));
+				PathInformation newEntityPath = newPath + entity.Path.RelativeTo(path);
+				_Cache.Add(new SimpleInspectionPlanEntity(entity, newEntityPath));
 			}
 
 			lock (_ParentChildTableLock) _ParentChildTable = null;

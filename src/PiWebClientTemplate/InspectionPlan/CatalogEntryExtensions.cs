@@ -44,7 +44,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
 		private static bool IsVisible(this Attribute attribute, System.Collections.Generic.IEnumerable<AttributeDefinition> catalogAttributes)
 		{
-			AttributeDefinition column = catalogAttributes.FirstOrDefault(catColum => catColum.Key == attribute.Key);
+			AttributeDefinition column = catalogAttributes.FirstOrDefault(catalogColumn => catalogColumn.Key == attribute.Key);
 			return attribute.Value.Trim().Length > 0 && (column == null || column.IsVisible());
 		}
 
@@ -60,7 +60,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 		
 		public static int? GetColorIndex(this CatalogEntry entry)
 		{
-			var colorIndexString = entry.GetAttributeValue((ushort)2902);
+			var colorIndexString = entry.GetAttributeValue(2902);
 			if (colorIndexString == null)
 			{
 				return null;

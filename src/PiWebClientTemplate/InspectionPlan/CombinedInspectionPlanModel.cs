@@ -172,19 +172,19 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 				mergedItems[entity.Path] = entity;
 			}
 
-			foreach (var item in overlayItems)
+			foreach (var overlayEntity in overlayItems)
 			{
-				mergedItems.TryGetValue(item.Path, out var overlay);
-				mergedItems[item.Path] = MergeItems(overlay, item);
+				mergedItems.TryGetValue(overlayEntity.Path, out var baseEntity);
+				mergedItems[overlayEntity.Path] = MergeItems(baseEntity, overlayEntity);
 			}
 
-			var mergedList = mergedItems.Values.ToArray();
+			var mergedEntities = mergedItems.Values.ToArray();
 			if (sorted)
 			{
-				Array.Sort(mergedList, Comparer);
+				Array.Sort(mergedEntities, Comparer);
 			}
 
-			return mergedList;
+			return mergedEntities;
 		}
 
 		public override void FetchAll(CancelEventArgs e = null, bool recursive = true, params PathInformation[] paths)

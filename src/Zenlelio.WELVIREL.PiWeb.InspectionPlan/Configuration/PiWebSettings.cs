@@ -23,7 +23,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration
 		private static readonly ILog _Log = LogManager.GetLogger("PiWebSettings");
 
 		private ConfigurationSource<StatisticsConfiguration> _StatisticsConfigurationSource;
-		private ToleranceLimitsConfiguration _ToleranceLimitsConfiguration;
+		private ToleranceLimitsConfiguration _GlobalToleranceLimitsConfiguration;
 
 		public PiWebSettings() : this(null, null, null)
 		{
@@ -55,8 +55,8 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration
 		[JsonProperty]
 		public ToleranceLimitsConfiguration GlobalToleranceLimitsConfiguration
 		{
-			get => _ToleranceLimitsConfiguration ?? DefaultToleranceLimitsConfiguration;
-			private set => _ToleranceLimitsConfiguration = value;
+			get => _GlobalToleranceLimitsConfiguration ?? DefaultToleranceLimitsConfiguration;
+			private set => _GlobalToleranceLimitsConfiguration = value;
 		}
 
 		public void Refresh(DatabaseConnection connection, IQualityDatabaseFactory qualityDatabaseFactory)
@@ -90,7 +90,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration
 		public void Reset()
 		{
 			_StatisticsConfigurationSource = null;
-			_ToleranceLimitsConfiguration = null;
+			_GlobalToleranceLimitsConfiguration = null;
 		}
 
 		private static ConfigurationSource<T> LoadFromDatabase<T>(DatabaseConnection connection, IQualityDatabaseFactory qualityDatabaseFactory, string fileName, IUpgradeHandler upgradeHandler = null)
@@ -98,8 +98,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Configuration
 			try
 			{
 				var configurationLocation = new RawDataConfigurationLocation(new ConnectionBasedRawDataServiceRestClientFactory(connection, qualityDatabaseFactory, LoginRequestHandlerFactory.CreateWithoutContext()), fileName, new TextJsonStreamConverter());
-				var configurationSource = new ConfigurationSource<T>(configurationLocation, upgradeHandler);
-				return configurationSource;
+				return new ConfigurationSource<T>(configurationLocation, upgradeHandler);
 			}
 			catch (Exception ex)
 			{

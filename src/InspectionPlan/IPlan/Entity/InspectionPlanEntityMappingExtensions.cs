@@ -26,21 +26,21 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
       public static SimpleInspectionPlanEntity ToSimpleInspectionPlanEntity(this InspectionPlanBase item, Api.DataService.Rest.Configuration config, CatalogCollection catalogs, IInspectionPlanEntity parent = null)
       {
          var type = item is InspectionPlanPart ? InspectionPlanEntity.Part : InspectionPlanEntity.Characteristic;
-         var attributes = item is InspectionPlanPart ? config.PartAttributes : config.CharacteristicAttributes;
+         var definitions = item is InspectionPlanPart ? config.PartAttributes : config.CharacteristicAttributes;
 
          var attributeDict = new Dictionary<ushort, object>();
-         foreach (var a in attributes)
+         foreach (var definition in definitions)
          {
-            var raw = item.GetAttribute(a.Key);
+            var raw = item.GetAttribute(definition.Key);
             if (raw != null && raw.IsNull())
             {
                attributeDict[raw.Key] = null;
                continue;
             }
 
-            var value = a.GetParsedAttributeValue(catalogs, raw);
+            var value = definition.GetParsedAttributeValue(catalogs, raw);
             if (value != null)
-               attributeDict[a.Key] = value;
+               attributeDict[definition.Key] = value;
          }
 
          return parent != null

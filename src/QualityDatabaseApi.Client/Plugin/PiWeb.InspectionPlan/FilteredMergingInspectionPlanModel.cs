@@ -42,7 +42,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
 
         protected override bool IsVisible(IInspectionPlanEntity entity)
         {
-            if (DisplayModes == 0) return false;
+            if (DisplayModes == MerginModelDisplayModes.None) return false;
             if (ShowAllInspectionPlanEntities) return true;
 
             var path = entity.Path;

@@ -191,22 +191,22 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan
         /// <param name="customNonMergeAttributes">The custom non merge attributes.</param>
         public void SetAttributeMergeBehavior(InspectionPlanEntity type, AttributeMergeBehavior behavior, IEnumerable<ushort> customNonMergeAttributes)
         {
-            var non = customNonMergeAttributes != null ? new HashSet<ushort>(customNonMergeAttributes) : new HashSet<ushort>();
+            var nonMergeAttributes = customNonMergeAttributes != null ? new HashSet<ushort>(customNonMergeAttributes) : new HashSet<ushort>();
             if (type == InspectionPlanEntity.Part)
             {
-                if (PartAttributeMergeBehavior == behavior && CustomPartNonMergeAttributes.SetEquals(non))
+                if (PartAttributeMergeBehavior == behavior && CustomPartNonMergeAttributes.SetEquals(nonMergeAttributes))
                     return;
 
                 PartAttributeMergeBehavior = behavior;
-                CustomPartNonMergeAttributes = non;
+                CustomPartNonMergeAttributes = nonMergeAttributes;
             }
             else
             {
-                if (CharacteristicAttributeMergeBehavior == behavior && CustomCharacteristicNonMergeAttributes.SetEquals(non))
+                if (CharacteristicAttributeMergeBehavior == behavior && CustomCharacteristicNonMergeAttributes.SetEquals(nonMergeAttributes))
                     return;
 
                 CharacteristicAttributeMergeBehavior = behavior;
-                CustomCharacteristicNonMergeAttributes = non;
+                CustomCharacteristicNonMergeAttributes = nonMergeAttributes;
             }
         }
     }
