@@ -103,18 +103,18 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void GetRootPartDisplayName_IsTheRootPartsName()
 		{
-			Assert.Equal("Main plant", Connect("mem://j23-named", "Main plant").GetRootPartDisplayName());
+			Assert.Equal("Main plant", Connect("mem://rootname-named", "Main plant").GetRootPartDisplayName());
 		}
 
 		[Fact]
 		public void GetRootPartDisplayName_IsElseTheConnectionsNameWithTheUserOfASecureServer()
 		{
-			CredentialCache.Default.Add(new Uri("https://j23-secure"), ClientAuthenticationMode.Basic, "anna");
+			CredentialCache.Default.Add(new Uri("https://rootname-secure"), ClientAuthenticationMode.Basic, "anna");
 
-			Assert.Equal("Plant", Connect("mem://j23-plain", " ").GetRootPartDisplayName());
-			Assert.Equal("Plant [anna]", Connect("https://j23-secure", null).GetRootPartDisplayName());
-			Assert.Equal("Plant [" + Environment.UserName + "]", Connect("https://j23-integrated", null, ClientAuthenticationMode.PiWebIntegration).GetRootPartDisplayName());
-			Assert.Equal("Plant", Connect("https://j23-anonymous", null).GetRootPartDisplayName());
+			Assert.Equal("Plant", Connect("mem://rootname-plain", " ").GetRootPartDisplayName());
+			Assert.Equal("Plant [anna]", Connect("https://rootname-secure", null).GetRootPartDisplayName());
+			Assert.Equal("Plant [" + Environment.UserName + "]", Connect("https://rootname-integrated", null, ClientAuthenticationMode.PiWebIntegration).GetRootPartDisplayName());
+			Assert.Equal("Plant", Connect("https://rootname-anonymous", null).GetRootPartDisplayName());
 			Assert.Null(new InspectionPlanModel(Factory).GetRootPartDisplayName());
 			Assert.Null(((InspectionPlanModel)null).GetRootPartDisplayName());
 		}

@@ -74,7 +74,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void Limits_ReadStoredLimitsAndKeepTheSideOfANaturalBorder()
 		{
-			var bore = Bore(Connect("mem://j14-natural", Toleranced(new Attribute(LowerWarningKey, 9.2), new Attribute(UpperWarningKey, 11.8), new Attribute(LimitProvider.UpperBoundaryTypeKey, LimitProvider.NaturalBoundary))));
+			var bore = Bore(Connect("mem://extensions-natural", Toleranced(new Attribute(LowerWarningKey, 9.2), new Attribute(UpperWarningKey, 11.8), new Attribute(LimitProvider.UpperBoundaryTypeKey, LimitProvider.NaturalBoundary))));
 			var stored = new ToleranceLimits { LowerLimitKey = LowerWarningKey, UpperLimitKey = UpperWarningKey };
 			var auto = new ToleranceLimits { AutoLimit = true, AutoLimitToleranceUsage = 50, LowerLimitKey = LowerWarningKey, UpperLimitKey = UpperWarningKey };
 
@@ -98,7 +98,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[InlineData(null, null)]
 		public void GetLimitExceedance_IsTheDistanceBeyondTheNearestLimit(double? actual, double? expected)
 		{
-			var bore = Bore(Connect("mem://j14-exceed-" + actual, Toleranced()));
+			var bore = Bore(Connect("mem://extensions-exceed-" + actual, Toleranced()));
 
 			Assert.Equal(expected, bore.GetLimitExceedance(actual, WellKnownToleranceLimits.SpecificationLimits, HalfWarning));
 		}
@@ -110,7 +110,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[InlineData("LowerTolerance", -3.0, K.LowerTolerance, K.LowerSpecificationLimit, 7.0)]
 		public void Set_KeepsLimitAndToleranceConsistentWithTheNominalAndMarksManualInput(string setter, double value, ushort key, ushort partnerKey, double partner)
 		{
-			var model = Connect("mem://j14-set-" + setter, Toleranced());
+			var model = Connect("mem://extensions-set-" + setter, Toleranced());
 			var bore = Bore(model);
 			Func<IInspectionPlanEntity, WritableInspectionPlanModel, object, bool> set =
 				setter == "UpperLimit" ? InspectionPlanEntityExtensions.SetUpperSpecificationLimit
@@ -129,7 +129,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void Set_WithoutNominalLeavesThePartnerAndAnUnchangedValueIsNoChange()
 		{
-			var model = Connect("mem://j14-set-rules", new Attribute(K.UpperSpecificationLimit, 12.0), new Attribute(K.UpperTolerance, 2.0));
+			var model = Connect("mem://extensions-set-rules", new Attribute(K.UpperSpecificationLimit, 12.0), new Attribute(K.UpperTolerance, 2.0));
 			var bore = Bore(model);
 
 			Assert.False(bore.SetUpperSpecificationLimit(model, 12.0));
@@ -142,7 +142,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void LimitPercentage_ReadsAndWritesTheShareOfTheTolerance()
 		{
-			var model = Connect("mem://j14-percentage", Toleranced(new Attribute(UpperWarningKey, 11.0)));
+			var model = Connect("mem://extensions-percentage", Toleranced(new Attribute(UpperWarningKey, 11.0)));
 			var bore = Bore(model);
 
 			Assert.Equal(50.0, bore.GetLimitPercentageValue(HalfWarning, model, UpperWarningKey));
@@ -161,7 +161,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void ValueReads_GiveTheCharacteristicsSettings()
 		{
-			var bore = Bore(Connect("mem://j14-values", new Attribute(K.Nominal, 10.0), new Attribute(K.Decimals, 3), new Attribute(K.DesiredUnit, "mm"), new Attribute(K.Category, "A"),
+			var bore = Bore(Connect("mem://extensions-values", new Attribute(K.Nominal, 10.0), new Attribute(K.Decimals, 3), new Attribute(K.DesiredUnit, "mm"), new Attribute(K.Category, "A"),
 				new Attribute(K.Formula, "x*2"), new Attribute(K.Type, 1), new Attribute(K.AuditFunction, 1)));
 
 			Assert.Equal(10.0, bore.GetNominal());
@@ -178,7 +178,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void Grouping_FindsTheGroupingParentAndShortNamesDropTheCommonPath()
 		{
-			var model = Connect("mem://j14-group");
+			var model = Connect("mem://extensions-group");
 			var bore = Bore(model);
 			var group = model[bore.Path.ParentPath];
 			var other = new SimpleInspectionPlanEntity(PartPath + new PathElement(InspectionPlanEntity.Characteristic, "Hole"), InspectionPlanEntity.Characteristic);

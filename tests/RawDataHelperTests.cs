@@ -16,7 +16,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void GetRawDataTargetEntity_NamesPartsCharacteristicsMeasurementsAndValues()
 		{
-			var (_, part, characteristic) = RawDataModelTests.Connect("mem://i6-helper-targets");
+			var (_, part, characteristic) = RawDataModelTests.Connect("mem://rawhelper-targets");
 			var measurement = Guid.NewGuid();
 
 			var targets = new[]
@@ -51,9 +51,9 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void CreateModelRawDataEntry_StoresACadFileAsMeshModelThatLoadsBack()
 		{
-			var (model, part, _) = RawDataModelTests.Connect("mem://i6-helper-cad");
+			var (model, part, _) = RawDataModelTests.Connect("mem://rawhelper-cad");
 			var target = RawDataHelper.GetRawDataTargetEntity(part);
-			var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "i6-" + Guid.NewGuid()));
+			var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rawhelper-" + Guid.NewGuid()));
 			try
 			{
 				var cadFile = Path.Combine(folder.FullName, "Housing.stp");
@@ -84,7 +84,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void GetDataCacheKey_IsTheSameForAFileAndItsServerInformation()
 		{
-			var (model, part, _) = RawDataModelTests.Connect("mem://i6-helper-cachekey");
+			var (model, part, _) = RawDataModelTests.Connect("mem://rawhelper-cachekey");
 			var target = RawDataHelper.GetRawDataTargetEntity(part);
 			var entry = RawDataModelTests.Entry(target, "a.txt", "alpha");
 			var key = entry.GetDataCacheKey();

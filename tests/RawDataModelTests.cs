@@ -51,7 +51,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void WriteRawData_ListsAndReadsTheFilesOfPartsAndCharacteristics()
 		{
-			var (raw, part, characteristic) = ConnectRaw("mem://i6-raw-job");
+			var (raw, part, characteristic) = ConnectRaw("mem://raw-write");
 			var changes = new List<RawDataChangedEventArgs>();
 			raw.Changed += (s, e) => changes.Add(e);
 			var png = new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 7 };
@@ -72,7 +72,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void WriteRawData_TwoNewFilesReadBackTheirOwnBytes()
 		{
-			var (raw, part, _) = ConnectRaw("mem://i6-raw-two-new");
+			var (raw, part, _) = ConnectRaw("mem://raw-two-new");
 			var first = Entry(part, "first.txt", "one");
 			var second = Entry(part, "second.txt", "two");
 
@@ -85,7 +85,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void WriteRawData_UploadsAChangedFileButNotAnUnchangedOne()
 		{
-			var (raw, part, _) = ConnectRaw("mem://i6-raw-rewrite");
+			var (raw, part, _) = ConnectRaw("mem://raw-rewrite");
 			raw.WriteRawDataAsync(Entry(part, "a.txt", "alpha")).Wait();
 			var written = raw.GetRawDataInfoAsync(part, "a.txt", false).Result;
 			var changes = 0;
@@ -105,10 +105,10 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void GetRawDataInfo_CachedListStaysUntilInvalidated()
 		{
-			var (raw, part, _) = ConnectRaw("mem://i6-raw-cache");
+			var (raw, part, _) = ConnectRaw("mem://raw-cache");
 			raw.WriteRawDataAsync(Entry(part, "a.txt", "alpha")).Wait();
 			Assert.Single(raw.GetRawDataInfoAsync(part, true).Result);
-			var connection = new DatabaseConnection("mem://i6-raw-cache", "other");
+			var connection = new DatabaseConnection("mem://raw-cache", "other");
 			using (var database = Factory.CreateQualityDatabase(connection, EmptyLoginRequestHandler.Instance))
 			{
 				database.RawDataServiceRest.CreateRawData(Entry(part, "b.txt", "beta"), Encoding.UTF8.GetBytes("beta")).Wait();
@@ -127,7 +127,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void GetRawDataInfo_ByFileNameGivesOnePerTargetAndByFilterOnlyMatches()
 		{
-			var (raw, part, characteristic) = ConnectRaw("mem://i6-raw-select");
+			var (raw, part, characteristic) = ConnectRaw("mem://raw-select");
 			raw.WriteRawDataAsync(Entry(part, "Note.txt", "p"), Entry(part, "other.txt", "longer"), Entry(characteristic, "note.txt", "c")).Wait();
 
 			var byName = raw.GetRawDataInfoAsync(new[] { part, characteristic }, "NOTE.TXT", true).Result;
@@ -141,7 +141,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void RenameAndDeleteRawData_ChangeTheServersFiles()
 		{
-			var (raw, part, _) = ConnectRaw("mem://i6-raw-rename");
+			var (raw, part, _) = ConnectRaw("mem://raw-rename");
 			raw.WriteRawDataAsync(Entry(part, "old.txt", "content")).Wait();
 			var changes = new List<RawDataChangeType>();
 			raw.Changed += (s, e) => changes.Add(e.Change);

@@ -40,7 +40,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		private static void WithPiWebDirectories(Action test)
 		{
 			GC.KeepAlive(PiWebSettings.DefaultToleranceLimitsConfiguration); // taken once, from the configuration as it was
-			var root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "i6-" + Guid.NewGuid())).FullName;
+			var root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid())).FullName;
 			Directories.PiWebBaseDirectory = Directory.CreateDirectory(Path.Combine(root, "base")).FullName;
 			Directories.PiWebAllUserSettingsDir = Directory.CreateDirectory(Path.Combine(root, "all")).FullName;
 			Directories.PiWebUserSettingsDir = Directory.CreateDirectory(Path.Combine(root, "user")).FullName;
@@ -64,7 +64,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void RawDataConfigurationLocation_StoresJsonOnTheRootPartAndLoadsItBack()
 		{
-			var connection = new DatabaseConnection("mem://i6-location", "test");
+			var connection = new DatabaseConnection("mem://settings-location", "test");
 			var location = Location(connection, "My.settings");
 			var log = new Log4NetMessageLog();
 			Assert.Null(location.Load(log));
@@ -86,7 +86,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void PiWebSettings_SaveToDatabaseThenRefreshReadsTheServersToleranceLimits()
 		{
-			var (model, _, _) = RawDataModelTests.Connect("mem://i6-piweb-settings");
+			var (model, _, _) = RawDataModelTests.Connect("mem://settings-piweb");
 			var settings = new PiWebSettings();
 			var saved = new ToleranceLimitsConfiguration { ToleranceUsageMode = ToleranceUsageMode.RelativeToMiddleOfTolerance };
 			saved.WarningLimits.AutoLimitToleranceUsage = 75;
@@ -103,7 +103,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public void PiWebSettings_RefreshWithInvalidSettingsOnTheServerTakesTheDefault()
 		{
-			var (model, _, _) = RawDataModelTests.Connect("mem://i6-piweb-settings-invalid");
+			var (model, _, _) = RawDataModelTests.Connect("mem://settings-piweb-invalid");
 			var info = new RawDataInformation(RawDataTargetEntity.CreateForPart(Guid.Empty), -1) { FileName = ToleranceLimitsConfiguration.FileName };
 			using (var database = RawDataModelTests.Factory.CreateQualityDatabase(model.Connection, EmptyLoginRequestHandler.Instance))
 			{
@@ -184,7 +184,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[InlineData(false)]
 		public void EagerlyFetchedParts_MakeTheModelFetchThePartsWholeSubtree(bool eager)
 		{
-			var connection = new DatabaseConnection("mem://i6-eager-" + eager, "test");
+			var connection = new DatabaseConnection("mem://settings-eager-" + eager, "test");
 			var engine = new PathInformation(new PathElement(InspectionPlanEntity.Part, "Engine"));
 			var head = engine + new PathElement(InspectionPlanEntity.Part, "Head");
 			using (var database = RawDataModelTests.Factory.CreateQualityDatabase(connection, EmptyLoginRequestHandler.Instance))

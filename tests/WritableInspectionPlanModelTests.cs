@@ -61,7 +61,7 @@ namespace Zenlelio.WELVIREL.PiWeb.InspectionPlan.Tests
 		[Fact]
 		public async Task Writes_AreSeenByASecondModel()
 		{
-			var model = await Writable("mem://writable-job");
+			var model = await Writable("mem://writable-writes");
 
 			await model.Add(E("Engine/#Hole", 2));
 			model.SetAttributeValue(model[P("Engine/#Bore")], 2101, 3.0);

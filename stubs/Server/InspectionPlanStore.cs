@@ -180,9 +180,9 @@ namespace Zenlelio.WELVIREL.PiWeb.Server
 		}
 
 		/// <summary>Whether a part or characteristic with this uuid exists (call it under the server's lock).</summary>
-		public bool Exists(Guid uuid, bool part)
+		public bool Exists(Guid uuid, bool isPart)
 		{
-			return _ByUuid.TryGetValue(uuid, out var stored) && (stored.Current is InspectionPlanPart) == part;
+			return _ByUuid.TryGetValue(uuid, out var stored) && (stored.Current is InspectionPlanPart) == isPart;
 		}
 
 		private T[] Find<T>(PathInformation[] starts, int depth, bool includeStart, AttributeSelector selector, bool withHistory) where T : InspectionPlanBase
